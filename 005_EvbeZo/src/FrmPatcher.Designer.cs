@@ -51,6 +51,7 @@ namespace EvbeZo
             this.btnOk.TabIndex = 2;
             this.btnOk.Text = "확인";
             this.btnOk.UseVisualStyleBackColor = true;
+            this.btnOk.Visible = false;
             this.btnOk.Click += new System.EventHandler(this.btnOk_Click);
             // 
             // tmrUpdate

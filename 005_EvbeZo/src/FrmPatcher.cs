@@ -217,7 +217,7 @@ namespace EvbeZo
 
             progressBar.Value = 3;
 
-            string strFromPath = Application.StartupPath + "\\Bradalio_PatchFiles.exe";
+            string strFromPath = Path.Combine(Application.StartupPath, "Bradalio_PatchFiles.exe");
             string strToPath = m_strPath + "Bradalio_PatchFiles.exe";
 
             FileInfo fi;
