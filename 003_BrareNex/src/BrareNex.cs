@@ -8,6 +8,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Data;
 using System.Data.SqlClient;
+using System.Configuration;
 using Microsoft.VisualBasic;
 
 namespace BrareNex
@@ -519,7 +520,7 @@ namespace BrareNex
 
 
             
-            string connectionString = "server=203.0.113.10; database=Pharm_Qr; uid=<db_user>; pwd=<db_password> ";                        
+            string connectionString = ConfigurationManager.ConnectionStrings["Pharm_Qr"]?.ConnectionString ?? "server=203.0.113.10; database=Pharm_Qr; uid=<db_user>; pwd=<db_password> ";                        
                 try
             {
 

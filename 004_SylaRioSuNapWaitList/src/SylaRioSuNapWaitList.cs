@@ -523,25 +523,26 @@ namespace SylaRioSuNapWaitList
                 fileInfo = XFile.DirectoryListFileInfo(@"C:\EPharmSylaRio\");
                 AddErorrLog("3.DB접속완료 - 승인 및 취소 처리 시작");
                 
-                // Only files directly in C:\EPharmSylaRio are taken; the DirectoryName check skips
-                // anything the listing returns from subfolders. The first four characters of the
+                // Only files directly in C:\EPharmSylaRio are taken; a name after the folder path
+                // that still holds '\' comes from a subfolder and is skipped. The first four characters of the
                 // name pick the handler, and names with any other prefix are left in place.
                 foreach (FileInfo file in fileInfo) {
-                    if (file.DirectoryName != @"C:\EPharmSylaRio") {
+                    string m_fileName = file.FullName.Substring(Path.GetFullPath(@"C:\EPharmSylaRio\").Length);
+                    if (m_fileName.Contains(@"\")) {
                         continue;
                     }
 
                     // Each handler catches and logs its own exceptions without rethrowing, so one
                     // bad file does not stop the loop, and the shared transaction is still
                     // committed at the end.
-                    switch (file.Name.Substring(0, 4)) {
+                    switch (m_fileName.Substring(0, 4)) {
                         case "APPR":
                             accSub_BatchSaveM.ValueClear();
-                            AccpectToAccsub(file.Name, _xsql);
+                            AccpectToAccsub(m_fileName, _xsql);
                             break;
                         case "CANL":
                             accSub_BatchSaveM.ValueClear();
-                            CancelToAccsub(file.Name, _xsql);
+                            CancelToAccsub(m_fileName, _xsql);
                             break;
                     }
                 }
