@@ -84,6 +84,27 @@ namespace PharmUtil
             return Encoding.UTF8.GetBytes(str);
         }
 
+        /// <summary>
+        /// AES128 then Base64; the inverse of <see cref="Decrypt(string)"/>.
+        /// </summary>
+        public static string Encrypt(string data)
+        {
+            return Convert.ToBase64String(AESEncrypt128(data));
+        }
+
+        public static string Decrypt(string data)
+        {
+            return AESDecrypt128(data);
+        }
+
+        /// <summary>
+        /// Decrypts raw AES128 bytes (e.g. URL-safe Base64 already decoded) to the UTF-8 bytes of the text.
+        /// </summary>
+        public static byte[] Decrypt(byte[] data)
+        {
+            return Encoding.UTF8.GetBytes(AESDecrypt128(Convert.ToBase64String(data)));
+        }
+
         public static byte[] HexToByte(string msg)
         {
             msg = msg.Replace(" ", "");

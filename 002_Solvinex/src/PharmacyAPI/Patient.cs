@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using PharmacyTerm;
 using System;
 using System.Collections.Generic;
@@ -33,6 +34,7 @@ namespace PharmacyAPI
 
         internal Dictionary<string, string> patientInfoDictionary = new Dictionary<string, string>();
 
+        [JsonConstructor]
         public Patient(
             string name, 
             string sex,

@@ -26,6 +26,10 @@ namespace Solvinex.Insurance.Pharmacy
         public const string CSM_PRODUCTION_SERVER_ADDRESS = "203.0.113.144";
         public const int WEB_CSM_SERVER_PORT = 9100;
         public const int AUTO_CSM_SERVER_PORT = 9102;
+        // The environment variables CSM_SERVER_ADDRESS, CSM_WEB_PORT and CSM_AUTO_PORT may point the CSM server elsewhere (e.g. at 127.0.0.1).
+        public static string CSM_SERVER_ADDRESS => Environment.GetEnvironmentVariable("CSM_SERVER_ADDRESS") ?? CSM_PRODUCTION_SERVER_ADDRESS;
+        public static int CSM_WEB_PORT => int.Parse(Environment.GetEnvironmentVariable("CSM_WEB_PORT") ?? WEB_CSM_SERVER_PORT.ToString());
+        public static int CSM_AUTO_PORT => int.Parse(Environment.GetEnvironmentVariable("CSM_AUTO_PORT") ?? AUTO_CSM_SERVER_PORT.ToString());
 
         public const char END_CHAR = '껶';
         public const char SEPARATOR = (char)0x7C;

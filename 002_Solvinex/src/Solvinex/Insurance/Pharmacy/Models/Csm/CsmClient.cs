@@ -88,7 +88,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
 
         private IntPtr SendMessage(int dwData, string message)
         {
-            byte[] byteMessage = Encoding.Default.GetBytes(message);
+            byte[] byteMessage = Encoding.Default.GetBytes(message ?? string.Empty);
 
             CopyDataStruct cds = new CopyDataStruct();
             cds.dwData = new IntPtr(dwData);
@@ -201,7 +201,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
                             client.Close();
                         };
 
-                        client.Connect(IPAddress.Parse("203.0.113.10"), 9102);
+                        client.Connect(IPAddress.Parse(Constants.CSM_SERVER_ADDRESS), Constants.CSM_AUTO_PORT);
                         Log.Write("CSM 서버와 연결됨", nameof(CsmClient));
 
                         using (NetworkStream stream = client.GetStream())

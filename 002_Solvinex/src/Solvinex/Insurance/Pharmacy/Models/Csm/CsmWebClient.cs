@@ -7,6 +7,7 @@ using Solvinex.Insurance.Pharmacy.Models.Utilities;
 using Solvinex.Insurance.Pharmacy.Models.Settings;
 using Newtonsoft.Json.Linq;
 using System.IO;
+using Aes128Utility = PharmUtil.AES128Utility;
 
 namespace Solvinex.Insurance.Pharmacy.Models.Csm
 {
@@ -144,7 +145,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
         /// </summary>
         private string Call(params string[] items)
         {
-            using (TcpClient client = new TcpClient("203.0.113.10", 9100))
+            using (TcpClient client = new TcpClient(Constants.CSM_SERVER_ADDRESS, Constants.CSM_WEB_PORT))
             {
                 client.SendTimeout = (int)_timeout.TotalMilliseconds;
                 client.ReceiveTimeout = (int)_timeout.TotalMilliseconds;

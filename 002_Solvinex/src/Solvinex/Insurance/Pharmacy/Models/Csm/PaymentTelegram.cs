@@ -1,8 +1,10 @@
 using Solvinex.Insurance.Pharmacy.Models.Evnotec;
 using Solvinex.Insurance.Pharmacy.Models.Utilities;
+using Solvinex.Insurance.Pharmacy.Models.Zendazo;
 using NeoSmart.Utils;
 using System.Collections.Generic;
 using System.Text;
+using Aes128Utility = PharmUtil.AES128Utility;
 
 namespace Solvinex.Insurance.Pharmacy.Models.Csm
 {

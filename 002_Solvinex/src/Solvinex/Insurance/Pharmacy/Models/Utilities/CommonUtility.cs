@@ -19,7 +19,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Utilities
         /// </summary>
         /// <param name="obj">The <see cref="object"/> to serialize.</param>
         /// <returns>A JSON string representation of the object.</returns>
-        public static string SerializeJson(object obj)
+        public static string SerializeJson(this object obj)
         {
             // Output is indented, so the JSON spans several lines; this is the form written to the
             // local setting file.
@@ -32,7 +32,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Utilities
         /// <typeparam name="T">T is <see cref="Type"/> of the object.</typeparam>
         /// <param name="json">The JSON string.</param>
         /// <returns>The object.</returns>
-        public static T DeserializeJson<T>(string json)
+        public static T DeserializeJson<T>(this string json)
         {
             // Returns default(T) for an empty or null-literal JSON string and throws on malformed
             // JSON; callers that read from disk catch this.
@@ -166,7 +166,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Utilities
         /// </summary>
         /// <param name="sourceStream">The source stream.</param>
         /// <param name="destStream">The destination stream.</param>
-        public static void CopyStream(Stream sourceStream, Stream destStream)
+        public static void CopyStream(this Stream sourceStream, Stream destStream)
         {
             while (true)
             {
@@ -190,7 +190,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Utilities
         /// </summary>
         /// <param name="obj">The object to check.</param>
         /// <returns><see cref="bool"/></returns>
-        public static bool IsNullOrWhitespace(object obj)
+        public static bool IsNullOrWhitespace(this object obj)
         {
             if (obj is string str)
             {

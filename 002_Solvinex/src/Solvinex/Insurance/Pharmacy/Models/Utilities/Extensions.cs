@@ -1,6 +1,5 @@
 using Solvinex.Insurance.Pharmacy.Models.Csm;
 using NeoSmart.Utils;
-using PharmUtil = PharmacyTerm.Utils;
 
 using System;
 using System.Collections.Generic;
