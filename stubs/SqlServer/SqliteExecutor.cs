@@ -42,10 +42,13 @@ namespace SqlServer
 
         public void Dispose() => conn.Dispose();   // an open transaction is rolled back by SQLite
 
-        public void Begin() => Scalar("BEGIN IMMEDIATE");
-        public void Commit() => Scalar("COMMIT");
+        // Like SQL Server, a transaction holds no lock until it runs a statement: BEGIN IMMEDIATE waits for the first one.
+        bool beginPending;
+        public void Begin() => beginPending = true;
+        public void Commit() { if (!beginPending) Scalar("COMMIT"); beginPending = false; }
         public void Rollback()
         {
+            if (beginPending) { beginPending = false; return; }
             try { Scalar("ROLLBACK"); }
             catch (SqliteException) { }   // nothing left to roll back
         }
@@ -53,6 +56,7 @@ namespace SqlServer
         /// <summary>Runs each statement of a T-SQL batch, adding its result to results; throws on the first failing statement.</summary>
         public void Execute(string batch, IList<KeyValuePair<string, object>> parameters, List<StatementResult> results)
         {
+            if (beginPending) { beginPending = false; Scalar("BEGIN IMMEDIATE"); }
             foreach (string statement in TSql.Split(batch))
             {
                 string sql = TSql.Rewrite(statement);

@@ -727,6 +727,81 @@ namespace TorneNix.Common
             return bRtn;
         }
 
+        /// <summary>
+        /// Reads one terminal cancel file: line 0 is the cancel (cashier, otc amount, VAT), line 1
+        /// the payment being cancelled, in the approval's layout. The file is deleted, then the
+        /// cancel line goes to the month's spreadsheet when the Excel switch of Pharmpay.ini is on.
+        /// apprdt is the cancel time (yyyyMMddHHmm at least).
+        /// </summary>
+        public static bool cancel_PM2000(string filename, string apprdt, ref string[] reData)
+        {
+
+            bool bRtn = false;
+
+            try
+            {
+                string[] strLines = System.IO.File.ReadAllLines(filename, System.Text.Encoding.Default);
+
+                if (strLines.Length == 0)
+                {
+                    log_Write(1, "단말기 파일내용이 없습니다.");
+                    return bRtn;
+                }
+
+                reData = strLines;
+                foreach (string strline in strLines)
+                {
+                    log_Write(1, strline);
+                }
+
+                File.Delete(filename);
+
+                log_Write(1, "단말기 파일 삭제가 완료 되었습니다.");
+                log_Write(1, "취소 내역");
+                clsCancelData cancelStrt = canceldata_Set(strLines[0].Split('‡'));
+                log_Write(1, "수납 내역");
+                clsSunabData sunabStrt = sunabdata_Set(strLines[1].Split('‡'));
+                log_Write(1, "정보 넣기 완료");
+
+                // Pharmpay.ini 로드: the Excel switch and folder as in approval_PM2000.
+                bool bPresUseState = true;
+                clsINI clsINICls = new clsINI(clsCommon.ini_Path());
+                string sSettingPath = "C:\\SYLARIO\\EXCEL";
+
+                if (clsINICls.KeyExists("엑셀방식설정", "캣포스 설정"))
+                {
+                    if (clsINICls.Read("엑셀방식설정", "캣포스 설정").Equals("N"))
+                    {
+                        bPresUseState = false;
+                    }
+                    else
+                    {
+                        clsCommon.excel_Close();
+                        bPresUseState = true;
+                        sSettingPath = clsINICls.Read("엑셀방식경로", "캣포스 설정");
+                    }
+                }
+
+                // 엑셀파일에 취소 기록
+                if (bPresUseState == true)
+                {
+                    clsExcel.ExcelSaveEx_Cancel(ref sSettingPath, ref apprdt, ref cancelStrt, ref sunabStrt);
+                }
+
+                log_Write(1, "취소 저장 성공 True");
+                bRtn = true;
+            }
+            catch (Exception ex)
+            {
+                log_Write(1, "취소 저장 실패");
+                clsCommon.errlog_Write(ex.Message);
+
+                bRtn = false;
+            }
+
+            return bRtn;
+        }
+
 
 
 
@@ -797,6 +872,18 @@ namespace TorneNix.Common
             }
             cls_Data_SaleData.products = products;
             return cls_Data_SaleData;
+        }
+
+        /// <summary>
+        /// Field layout is: 0 cashier of the cancel, 1 otc amount, 2 VAT.
+        /// </summary>
+        private static clsCancelData canceldata_Set(string[] canceldata)
+        {
+            clsCancelData cls_Data_CancelData = new clsCancelData();
+            cls_Data_CancelData.salecasher = canceldata[0];  // 취소자
+            cls_Data_CancelData.otcamt = canceldata[1];      // 일반약 금액
+            cls_Data_CancelData.vatamt = canceldata[2];      // 부가세
+            return cls_Data_CancelData;
         }
 
         /**

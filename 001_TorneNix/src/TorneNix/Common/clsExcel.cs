@@ -1147,7 +1147,7 @@ namespace TorneNix.Common
         {
             try
             {
-                if (obj != null)
+                if (obj != null && Marshal.IsComObject(obj))
                 {
                     Marshal.ReleaseComObject(obj);
                     obj = null;

@@ -40,7 +40,7 @@ namespace TorneNix.Common
     {
         public delegate int Util_LoadServiceReg(string regkey, string keyid, System.Text.StringBuilder des, int des_size);
 
-        public static Util_LoadServiceReg LoadServiceReg;
+        public static TorneNix.Common.Util_LoadServiceReg LoadServiceReg;
 
 
         [DllImport("kernel32", CharSet = CharSet.Unicode, SetLastError = true)]
@@ -57,7 +57,7 @@ namespace TorneNix.Common
         public static void LoadModule()
         {
             //LoadLibrary를 이용해서 Util모듈을 읽는다.
-            string strPath = AppDomain.CurrentDomain.BaseDirectory.Trim() + "Pharmpay_Util.dll";
+            string strPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Trim(), "Pharmpay_Util.dll");
 
 
             // The module handle is kept in Shared for the life of the process and is never freed
@@ -66,7 +66,7 @@ namespace TorneNix.Common
 
 
             IntPtr intptr = GetProcAddress(Shared.g_hUtilModule, "Util_LoadServiceReg");
-            if (intptr != IntPtr.Zero) LoadServiceReg = (Util_LoadServiceReg)Marshal.GetDelegateForFunctionPointer(intptr, typeof(Util_LoadServiceReg));
+            if (intptr != IntPtr.Zero) LoadServiceReg = (TorneNix.Common.Util_LoadServiceReg)Marshal.GetDelegateForFunctionPointer(intptr, typeof(TorneNix.Common.Util_LoadServiceReg));
 
         }
     }
