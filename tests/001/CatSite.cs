@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -21,16 +20,16 @@ namespace Program.Tests
         public const string Bizno = "1234567890";
         public static readonly string Bin = Repo.Bin("001_TorneNix");
         public readonly string Dir;
-        readonly StandIn sql, cloud;
+        readonly SqlStandIn sql;
+        readonly StandIn cloud;
         string lockFile;
 
         public CatSite(string name, params string[] settings)
         {
             Dir = Repo.Scratch(name);
             Environment.CurrentDirectory = Dir;
-            sql = new StandIn(Path.Combine(Repo.Bin("stubs/SqlServer"), "SqlServer.exe"), "--port {port} --data db", Dir);
+            sql = new SqlStandIn("PHARMPAY", Path.Combine(Bin, "TorneNix.sql"), Dir);
             cloud = new StandIn(Path.Combine(Repo.Bin("stubs/CloudServer"), "CloudServer.exe"), "--port {port}", Dir);
-            Exec(File.ReadAllText(Path.Combine(Bin, "TorneNix.sql")));
             Exec("INSERT INTO CDITEM VALUES ('D001', '8806521001234', '', '타이레놀', '한국얀센', '10', '정', 3000, 2000)");
             Exec("INSERT INTO IMSTOCK VALUES ('D001', 10)");
             Exec("INSERT INTO SALEPRES (PRESKEY, SERPRES, CUSNM) VALUES ('2024010501', 'P001', '홍환자'), ('2024010502', 'P002', '김환자')");
@@ -66,29 +65,10 @@ namespace Program.Tests
             return path;
         }
 
-        public void Exec(string text)
-        {
-            using (var conn = Connect())
-                new SqlCommand(text, conn).ExecuteNonQuery();
-        }
+        public void Exec(string text) => sql.Exec(text);
 
         /// <summary>Each row as its values joined by '|'.</summary>
-        public string[] Rows(string query)
-        {
-            var rows = new List<string>();
-            using (var conn = Connect())
-            using (var r = new SqlCommand(query, conn).ExecuteReader())
-                while (r.Read())
-                    rows.Add(string.Join("|", Enumerable.Range(0, r.FieldCount).Select(i => r.GetValue(i).ToString())));
-            return rows.ToArray();
-        }
-
-        SqlConnection Connect()
-        {
-            var conn = new SqlConnection("Data Source=127.0.0.1," + sql.Port + ";Initial Catalog=PHARMPAY;User ID=pharmpay;Password=pharmpay;Pooling=false");
-            conn.Open();
-            return conn;
-        }
+        public string[] Rows(string query) => sql.Rows(query);
 
         /// <summary>What the cloud stand-in keeps for the business number: "items" or "approvals".</summary>
         public List<Dictionary<string, object>> Cloud(string what, string bizno = Bizno)

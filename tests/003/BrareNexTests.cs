@@ -31,37 +31,21 @@ namespace Program.Tests
         /// <summary>The SQL Server stand-in holding the Pharm_Qr schema, users U001 (allowed) and U002 (not allowed); the host setting points at it.</summary>
         sealed class PharmQr : IDisposable
         {
-            readonly StandIn server;
-            readonly string conn;
+            readonly SqlStandIn server;
 
             public PharmQr()
             {
-                string dir = Repo.Scratch("003-db");
-                server = new StandIn(Repo.Bin("stubs/SqlServer") + "/SqlServer.exe", "--port {port} --data " + dir, dir);
-                conn = "server=127.0.0.1," + server.Port + "; database=Pharm_Qr; uid=sa; pwd=standin";
-                Exec(File.ReadAllText(Path.Combine(Repo.Root, "003_BrareNex", "src", "Pharm_Qr.sql")));
-                Exec("INSERT INTO Pharm_User (User_Pncd, User_Qr) VALUES (@u1, 'Y'), (@u2, 'N')", ("@u1", "U001"), ("@u2", "U002"));
+                server = new SqlStandIn("Pharm_Qr", Path.Combine(Repo.Root, "003_BrareNex", "src", "Pharm_Qr.sql"), Repo.Scratch("003-db"));
+                server.Exec("INSERT INTO Pharm_User (User_Pncd, User_Qr) VALUES (@p0, 'Y'), (@p1, 'N')", "U001", "U002");
                 ConfigurationManager.ConnectionStrings.Remove("Pharm_Qr");
-                ConfigurationManager.ConnectionStrings.Add(new ConnectionStringSettings("Pharm_Qr", conn));
-            }
-
-            void Exec(string sql, params (string, object)[] values)
-            {
-                using (var c = new SqlConnection(conn))
-                using (var cmd = new SqlCommand(sql, c))
-                {
-                    c.Open();
-                    foreach (var (name, value) in values)
-                        cmd.Parameters.AddWithValue(name, value);
-                    cmd.ExecuteNonQuery();
-                }
+                ConfigurationManager.ConnectionStrings.Add(new ConnectionStringSettings("Pharm_Qr", server.ConnectionString));
             }
 
             /// <summary>Pharm_History rows as "time|hospital|user|pharmacy".</summary>
             public List<string> History()
             {
                 var rows = new List<string>();
-                using (var c = new SqlConnection(conn))
+                using (var c = new SqlConnection(server.ConnectionString))
                 using (var cmd = new SqlCommand("SELECT History_Date, Hospital_No, User_Pncd, Pharm_No FROM Pharm_History", c))
                 {
                     c.Open();

@@ -1,6 +1,4 @@
 using System;
-using System.Data;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using SylaRioSuNapWaitList.XUtil;
@@ -9,40 +7,12 @@ using Xunit;
 namespace Program.Tests
 {
     /// <summary>The SQL Server stand-in with the EP_PHARM schema, shared by the 004 tests: the library keeps one static connection per process.</summary>
-    public sealed class EpharmDb : IDisposable
+    public sealed class EpharmDb : SqlStandIn
     {
-        readonly StandIn server;
-
-        public EpharmDb()
-        {
-            server = new StandIn(Repo.Bin("stubs/SqlServer") + "/SqlServer.exe", "--port {port} --data \"" + Repo.Scratch("004-db") + "\"", Repo.Scratch("004-server"));
-            Run(File.ReadAllText(Path.Combine(Repo.Root, "004_SylaRioSuNapWaitList/src/XDataBase/EP_PHARM.sql")));
-        }
-
-        public int Port => server.Port;
-
-        public void Run(string sql, params object[] values)
-        {
-            using (SqlConnection conn = new SqlConnection("Data Source=127.0.0.1," + Port + ";Initial Catalog=EP_PHARM;User ID=sa;Password=epharm"))
-            using (SqlCommand cmd = new SqlCommand(sql, conn))
-            {
-                for (int i = 0; i < values.Length; i++)
-                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
-                conn.Open();
-                cmd.ExecuteNonQuery();
-            }
-        }
+        public EpharmDb() : base("EP_PHARM", Path.Combine(Repo.Root, "004_SylaRioSuNapWaitList/src/XDataBase/EP_PHARM.sql"), Repo.Scratch("004-server")) { }
 
         /// <summary>The rows of a query as "a,b;c,d".</summary>
-        public string Rows(string sql)
-        {
-            DataTable dt = new DataTable();
-            using (SqlDataAdapter adapter = new SqlDataAdapter(sql, "Data Source=127.0.0.1," + Port + ";Initial Catalog=EP_PHARM;User ID=sa;Password=epharm"))
-                adapter.Fill(dt);
-            return string.Join(";", dt.Rows.Cast<DataRow>().Select(r => string.Join(",", r.ItemArray)));
-        }
-
-        public void Dispose() => server.Dispose();
+        public string Table(string sql) => string.Join(";", Rows(sql, ","));
     }
 
     public class SylaRioSuNapWaitListTests : IClassFixture<EpharmDb>
@@ -62,20 +32,20 @@ namespace Program.Tests
             File.WriteAllText(@"C:\New_E_pharm\config\edbcon.xml", "<ZENDAZO><DATABASE>"
                 + "<SERVERIP>" + XSeed.Encrypt("127.0.0.1," + db.Port, Key) + "</SERVERIP><DBNAME>" + XSeed.Encrypt("EP_PHARM", Key) + "</DBNAME>"
                 + "<LOGINID>" + XSeed.Encrypt("sa", Key) + "</LOGINID><PASSWORD>" + XSeed.Encrypt("epharm", Key) + "</PASSWORD></DATABASE></ZENDAZO>");
-            db.Run("DELETE FROM ACCSUB; DELETE FROM PRESCRIPT; DELETE FROM PRSBILL; DELETE FROM CUSTMAST; DELETE FROM P32_DIABETES_BILL; DELETE FROM SALES");
-            db.Run("INSERT INTO CUSTMAST (CM_CUSTID, CM_CUSTNAME, CM_BIRTH, CM_CASHNO) VALUES (@p0, @p1, @p2, @p3)", "C1", "홍길동", "19800101", XSeed.Encrypt("0101234567", Key));
-            db.Run("INSERT INTO CUSTMAST (CM_CUSTID, CM_CUSTNAME, CM_BIRTH, CM_CASHNO) VALUES (@p0, @p1, @p2, @p3)", "C2", "김영희", "19751231", "01099998888");
+            db.Exec("DELETE FROM ACCSUB; DELETE FROM PRESCRIPT; DELETE FROM PRSBILL; DELETE FROM CUSTMAST; DELETE FROM P32_DIABETES_BILL; DELETE FROM SALES");
+            db.Exec("INSERT INTO CUSTMAST (CM_CUSTID, CM_CUSTNAME, CM_BIRTH, CM_CASHNO) VALUES (@p0, @p1, @p2, @p3)", "C1", "홍길동", "19800101", XSeed.Encrypt("0101234567", Key));
+            db.Exec("INSERT INTO CUSTMAST (CM_CUSTID, CM_CUSTNAME, CM_BIRTH, CM_CASHNO) VALUES (@p0, @p1, @p2, @p3)", "C2", "김영희", "19751231", "01099998888");
         }
 
         void Prescription(string code, string custId, string date, decimal sumUser)
         {
-            db.Run("INSERT INTO PRESCRIPT (PS_CODE, PS_CUSTID, PS_DOSDATE, PS_DOSTIME) VALUES (@p0, @p1, @p2, @p3)", code, custId, date, "090000");
-            db.Run("INSERT INTO PRSBILL (PB_CODE, PB_SUMUSER) VALUES (@p0, @p1)", code, sumUser);
+            db.Exec("INSERT INTO PRESCRIPT (PS_CODE, PS_CUSTID, PS_DOSDATE, PS_DOSTIME) VALUES (@p0, @p1, @p2, @p3)", code, custId, date, "090000");
+            db.Exec("INSERT INTO PRSBILL (PB_CODE, PB_SUMUSER) VALUES (@p0, @p1)", code, sumUser);
         }
 
         void Paid(string code, int no, decimal cash, decimal card)
         {
-            db.Run("INSERT INTO ACCSUB (ACS_CODE, ACS_NO, ACS_CASH, ACS_CARD, ACS_ISCANCEL) VALUES (@p0, @p1, @p2, @p3, @p4)", code, no, cash, card, false);
+            db.Exec("INSERT INTO ACCSUB (ACS_CODE, ACS_NO, ACS_CASH, ACS_CARD, ACS_ISCANCEL) VALUES (@p0, @p1, @p2, @p3, @p4)", code, no, cash, card, false);
         }
 
         /// <summary>A terminal payment line: kind, total, payment type, approval number, card or cash-receipt number, then code and amount per item.</summary>
@@ -128,9 +98,9 @@ namespace Program.Tests
 
             call.AccpectAndCancelDataChk();
 
-            Assert.Equal("2000000001,1,0,15000,0", db.Rows(Accsub));
-            Assert.Equal("9410-1234,30001234,20240105,False", db.Rows("SELECT ACS_CARDNO, ACS_CARD_AGREENO, ACS_CARD_AGREEDATE, ACS_ISCANCEL FROM ACCSUB"));
-            Assert.Equal("15000", db.Rows("SELECT PB_RECEIVE FROM PRSBILL"));
+            Assert.Equal("2000000001,1,0,15000,0", db.Table(Accsub));
+            Assert.Equal("9410-1234,30001234,20240105,False", db.Table("SELECT ACS_CARDNO, ACS_CARD_AGREENO, ACS_CARD_AGREEDATE, ACS_ISCANCEL FROM ACCSUB"));
+            Assert.Equal("15000", db.Table("SELECT PB_RECEIVE FROM PRSBILL"));
             Assert.Equal("없음", call.GetEpharmSetupChk());
             Assert.False(File.Exists(@"C:\EPharmSylaRio\APPR_0001.txt"));
             Assert.True(File.Exists(@"C:\EPharmSylaRioLog\승인내역\" + Today + @"\APPR_0001.txt"));
@@ -141,8 +111,8 @@ namespace Program.Tests
             TerminalFile("CANL_0001.txt", Line("CANL", 15000, "C", "30001234", "9410-1234", "2000000001", 15000));
             call.AccpectAndCancelDataChk();
 
-            Assert.Equal("2000000001,1,0,15000,0;2000000001,2,0,-15000,0", db.Rows(Accsub));
-            Assert.Equal("0", db.Rows("SELECT PB_RECEIVE FROM PRSBILL"));
+            Assert.Equal("2000000001,1,0,15000,0;2000000001,2,0,-15000,0", db.Table(Accsub));
+            Assert.Equal("0", db.Table("SELECT PB_RECEIVE FROM PRSBILL"));
             Assert.True(File.Exists(@"C:\EPharmSylaRioLog\취소내역\" + Today + @"\CANL_0001.txt"));
             Assert.Equal("2000000001|홍길동|800101|15000|0101234567|", call.GetEpharmSetupChk());
         }
@@ -155,32 +125,32 @@ namespace Program.Tests
 
             Assert.True(call.AccpectAndCancelDataChk("APPR", Line("APPR", 15000, "H", "70001111", "01012345678", "2000000001", 8000, "2000000002", 7000)));
 
-            Assert.Equal("2000000001,1,8000,0,8000;2000000002,1,7000,0,7000", db.Rows(Accsub));
+            Assert.Equal("2000000001,1,8000,0,8000;2000000002,1,7000,0,7000", db.Table(Accsub));
             string cashNo = XSeed.Encrypt("01012345678", Key);
-            Assert.Equal(cashNo + ",70001111;" + cashNo + ",70001111", db.Rows("SELECT ACS_CASHNO, ACS_CASH_AGREENO FROM ACCSUB ORDER BY ACS_CODE"));
-            Assert.Equal("8000;7000", db.Rows("SELECT PB_RECEIVE FROM PRSBILL ORDER BY PB_CODE"));
+            Assert.Equal(cashNo + ",70001111;" + cashNo + ",70001111", db.Table("SELECT ACS_CASHNO, ACS_CASH_AGREENO FROM ACCSUB ORDER BY ACS_CODE"));
+            Assert.Equal("8000;7000", db.Table("SELECT PB_RECEIVE FROM PRSBILL ORDER BY PB_CODE"));
 
             Assert.True(call.AccpectAndCancelDataChk("CANL", Line("CANL", 15000, "H", "70001111", "01012345678", "2000000001", 8000, "2000000002", 7000)));
 
-            Assert.Equal("2000000001,1,8000,0,8000;2000000001,2,-8000,0,-8000;2000000002,1,7000,0,7000;2000000002,2,-7000,0,-7000", db.Rows(Accsub));
-            Assert.Equal("0;0", db.Rows("SELECT PB_RECEIVE FROM PRSBILL ORDER BY PB_CODE"));
+            Assert.Equal("2000000001,1,8000,0,8000;2000000001,2,-8000,0,-8000;2000000002,1,7000,0,7000;2000000002,2,-7000,0,-7000", db.Table(Accsub));
+            Assert.Equal("0;0", db.Table("SELECT PB_RECEIVE FROM PRSBILL ORDER BY PB_CODE"));
         }
 
         [Fact]
         public void Payments_MapByTypeAndUpdateTheBillOfTheirCode()
         {
             Prescription("2000000001", "C1", Today, 9000);
-            db.Run("INSERT INTO P32_DIABETES_BILL (P32_CODE) VALUES (@p0)", "D000000001");
-            db.Run("INSERT INTO SALES (SA_CODE) VALUES (@p0)", "S000000001");
+            db.Exec("INSERT INTO P32_DIABETES_BILL (P32_CODE) VALUES (@p0)", "D000000001");
+            db.Exec("INSERT INTO SALES (SA_CODE) VALUES (@p0)", "S000000001");
 
             Assert.True(call.AccpectAndCancelDataChk("APPR", Line("APPR", 6000, "P", "P-1", "", "2000000001", 1000, "D000000001", 2000, "S000000001", 3000)));
             Assert.True(call.AccpectAndCancelDataChk("APPR", Line("APPR", 4000, "W", "40001111", "9410-9999", "2000000001", 4000)));
             Assert.True(call.AccpectAndCancelDataChk("APPR", Line("APPR", 500, "X", "X-1", "", "2000000001", 500)));
 
-            Assert.Equal("2000000001,1,1000,0,0;2000000001,2,0,4000,0;2000000001,3,500,0,0;D000000001,1,2000,0,0;S000000001,1,3000,0,0", db.Rows(Accsub));
-            Assert.Equal("5500", db.Rows("SELECT PB_RECEIVE FROM PRSBILL"));
-            Assert.Equal("2000", db.Rows("SELECT P32_RECEIVE_AMT FROM P32_DIABETES_BILL"));
-            Assert.Equal("3000", db.Rows("SELECT SA_RECEIVE FROM SALES"));
+            Assert.Equal("2000000001,1,1000,0,0;2000000001,2,0,4000,0;2000000001,3,500,0,0;D000000001,1,2000,0,0;S000000001,1,3000,0,0", db.Table(Accsub));
+            Assert.Equal("5500", db.Table("SELECT PB_RECEIVE FROM PRSBILL"));
+            Assert.Equal("2000", db.Table("SELECT P32_RECEIVE_AMT FROM P32_DIABETES_BILL"));
+            Assert.Equal("3000", db.Table("SELECT SA_RECEIVE FROM SALES"));
         }
 
         [Fact]
@@ -194,8 +164,8 @@ namespace Program.Tests
             Assert.True(call.AccpectAndCancelDataChk("CANL", Line("CANL", 99999, "C", "30001234", "9410-1234", "2000000001", 99999)));
             Assert.True(call.AccpectAndCancelDataChk("CANL", Line("CANL", 99999, "P", "P-1", "", "2000000001", 99999)));
 
-            Assert.Equal("2000000001,1,0,15000,0;2000000001,2,3000,0,3000;2000000001,3,5000,0,0;2000000001,4,0,-15000,0;2000000001,5,-5000,0,0", db.Rows(Accsub));
-            Assert.Equal("3000", db.Rows("SELECT PB_RECEIVE FROM PRSBILL"));
+            Assert.Equal("2000000001,1,0,15000,0;2000000001,2,3000,0,3000;2000000001,3,5000,0,0;2000000001,4,0,-15000,0;2000000001,5,-5000,0,0", db.Table(Accsub));
+            Assert.Equal("3000", db.Table("SELECT PB_RECEIVE FROM PRSBILL"));
         }
 
         [Fact]
@@ -209,12 +179,12 @@ namespace Program.Tests
 
             call.AccpectAndCancelDataChk();
 
-            Assert.Equal("", db.Rows(Accsub));
+            Assert.Equal("", db.Table(Accsub));
             Assert.Equal("HEAD\n" + appr + "\n", File.ReadAllText(@"C:\EPharmSylaRioLog\승인내역\" + Today + @"\APPR_0001.txt"));
             Assert.Equal("HEAD\n" + canl + "\n", File.ReadAllText(@"C:\EPharmSylaRioLog\취소내역\" + Today + @"\CANL_0001.txt"));
             Assert.False(File.Exists(@"C:\EPharmSylaRio\APPR_0001.txt") || File.Exists(@"C:\EPharmSylaRio\CANL_0001.txt"));
             Assert.True(call.AccpectAndCancelDataChk("APPR", appr));
-            Assert.Equal("", db.Rows(Accsub));
+            Assert.Equal("", db.Table(Accsub));
         }
 
         [Fact]
@@ -222,13 +192,13 @@ namespace Program.Tests
         {
             Prescription("2000000001", "C1", Today, 15000);
             Assert.False(call.AccpectAndCancelDataChk("APPR", Line("APPR", 15000, "C", "30001234", "9410-1234", "2000000001", 15000).Replace("‡1‡2000000001", "‡2‡2000000001")));
-            Assert.Equal("", db.Rows(Accsub));
+            Assert.Equal("", db.Table(Accsub));
 
             Directory.Delete(@"C:\New_E_pharm");
             Assert.Equal("", call.GetEpharmSetupChk());
             Assert.Equal("", call.GetEpharmCodeInfo("2000000001", false));
             Assert.False(call.AccpectAndCancelDataChk("APPR", Line("APPR", 15000, "C", "30001234", "9410-1234", "2000000001", 15000)));
-            Assert.Equal("", db.Rows(Accsub));
+            Assert.Equal("", db.Table(Accsub));
         }
     }
 }

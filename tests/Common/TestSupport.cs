@@ -1,6 +1,8 @@
 using System;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -101,5 +103,50 @@ namespace Program.Tests
             try { if (!process.HasExited) process.Kill(); } catch (InvalidOperationException) { }
             process.WaitForExit(5000);
         }
+    }
+
+    /// <summary>The SQL Server stand-in (stubs/SqlServer) run in workDir, with one database and its schema file applied.</summary>
+    public class SqlStandIn : IDisposable
+    {
+        readonly StandIn server;
+        public readonly string ConnectionString;
+        public int Port => server.Port;
+
+        public SqlStandIn(string database, string schemaFile, string workDir)
+        {
+            server = new StandIn(System.IO.Path.Combine(Repo.Bin("stubs/SqlServer"), "SqlServer.exe"), "--port {port} --data db", workDir);
+            ConnectionString = "Data Source=127.0.0.1," + Port + ";Initial Catalog=" + database + ";User ID=sa;Password=standin;Pooling=false";
+            Exec(File.ReadAllText(schemaFile));
+        }
+
+        /// <summary>Runs SQL; values bind to @p0, @p1, ….</summary>
+        public void Exec(string sql, params object[] values)
+        {
+            using (var conn = new SqlConnection(ConnectionString))
+            using (var cmd = new SqlCommand(sql, conn))
+            {
+                for (int i = 0; i < values.Length; i++)
+                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                conn.Open();
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>Each row of a query as its values joined by separator.</summary>
+        public string[] Rows(string query, string separator = "|")
+        {
+            var rows = new System.Collections.Generic.List<string>();
+            using (var conn = new SqlConnection(ConnectionString))
+            using (var cmd = new SqlCommand(query, conn))
+            {
+                conn.Open();
+                using (var r = cmd.ExecuteReader())
+                    while (r.Read())
+                        rows.Add(string.Join(separator, Enumerable.Range(0, r.FieldCount).Select(i => r.GetValue(i).ToString())));
+            }
+            return rows.ToArray();
+        }
+
+        public void Dispose() => server.Dispose();
     }
 }
