@@ -46,12 +46,12 @@ namespace Program.Tests
         {
             using (var site = new CatSite("cat-cancel"))
             {
-                site.StartService();
                 string payment = CatSite.Payment("9091", "909", "0", "C", "12345678");
-                string file = site.Drop("APPR0001.txt", CatSite.Sale("9091", "909", "8806521001234‡10000‡5000‡2‡0"), payment);
+                string cancel = site.Drop("CANCEL0002.txt", "김취소‡9091‡909", payment);
+                string file = site.Drop("APPR0002.txt", CatSite.Sale("9091", "909", "8806521001234‡10000‡5000‡2‡0"), payment);
+                site.StartService();
                 Assert.True(site.WaitDone(file, "저장 성공 True"));
-                file = site.Drop("CANCEL0001.txt", "김취소‡9091‡909", payment);
-                Assert.True(site.WaitDone(file, "취소 저장 성공 True"));
+                Assert.True(site.WaitDone(cancel, "취소 저장 성공 True"));
 
                 var sheet = site.Sheet(CatSite.MonthFile, CatSite.DaySheet);
                 Assert.Equal(new[] { "김취소", "." }, new[] { "V10", "A1" }.Select(a => CatSite.Cell(sheet, a)));

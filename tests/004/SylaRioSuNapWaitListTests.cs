@@ -92,28 +92,22 @@ namespace Program.Tests
         public void FileImport_StoresApprovalThenCancel_AndMovesFilesToBackup()
         {
             Prescription("2000000001", "C1", Today, 15000);
+            TerminalFile("CANL_0001.txt", Line("CANL", 15000, "C", "30001234", "9410-1234", "2000000001", 15000));
             TerminalFile("APPR_0001.txt", Line("APPR", 15000, "C", "30001234", "9410-1234", "2000000001", 15000));
             TerminalFile(@"sub\APPR_0002.txt", Line("APPR", 15000, "C", "30005678", "9410-1234", "2000000001", 15000));
             TerminalFile("NOTE.txt", "other");
 
             call.AccpectAndCancelDataChk();
 
-            Assert.Equal("2000000001,1,0,15000,0", db.Table(Accsub));
-            Assert.Equal("9410-1234,30001234,20240105,False", db.Table("SELECT ACS_CARDNO, ACS_CARD_AGREENO, ACS_CARD_AGREEDATE, ACS_ISCANCEL FROM ACCSUB"));
-            Assert.Equal("15000", db.Table("SELECT PB_RECEIVE FROM PRSBILL"));
-            Assert.Equal("없음", call.GetEpharmSetupChk());
-            Assert.False(File.Exists(@"C:\EPharmSylaRio\APPR_0001.txt"));
+            Assert.Equal("2000000001,1,0,15000,0;2000000001,2,0,-15000,0", db.Table(Accsub));
+            Assert.Equal("9410-1234,30001234,20240105,False", db.Table("SELECT ACS_CARDNO, ACS_CARD_AGREENO, ACS_CARD_AGREEDATE, ACS_ISCANCEL FROM ACCSUB WHERE ACS_NO = 1"));
+            Assert.Equal("0", db.Table("SELECT PB_RECEIVE FROM PRSBILL"));
+            Assert.False(File.Exists(@"C:\EPharmSylaRio\APPR_0001.txt") || File.Exists(@"C:\EPharmSylaRio\CANL_0001.txt"));
             Assert.True(File.Exists(@"C:\EPharmSylaRioLog\승인내역\" + Today + @"\APPR_0001.txt"));
+            Assert.True(File.Exists(@"C:\EPharmSylaRioLog\취소내역\" + Today + @"\CANL_0001.txt"));
             Assert.True(File.Exists(@"C:\EPharmSylaRio\sub\APPR_0002.txt"));
             Assert.True(File.Exists(@"C:\EPharmSylaRio\NOTE.txt"));
             Assert.Contains("X.정상완료", File.ReadAllText(@"C:\EPharmSylaRioLog\log\" + Today + @"\log.txt"));
-
-            TerminalFile("CANL_0001.txt", Line("CANL", 15000, "C", "30001234", "9410-1234", "2000000001", 15000));
-            call.AccpectAndCancelDataChk();
-
-            Assert.Equal("2000000001,1,0,15000,0;2000000001,2,0,-15000,0", db.Table(Accsub));
-            Assert.Equal("0", db.Table("SELECT PB_RECEIVE FROM PRSBILL"));
-            Assert.True(File.Exists(@"C:\EPharmSylaRioLog\취소내역\" + Today + @"\CANL_0001.txt"));
             Assert.Equal("2000000001|홍길동|800101|15000|0101234567|", call.GetEpharmSetupChk());
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.ServiceProcess;
 using System.Threading;
 using TorneNix.Common;
@@ -9,7 +10,7 @@ namespace TorneNix
 {
     /// <summary>
     /// The "TorneNix" service: polls the folder where the card terminal leaves its files every
-    /// clsFunc.WAIT_QUEUE_TIME ms and hands each file to its job by its name.
+    /// clsFunc.WAIT_QUEUE_TIME ms and hands each file, in name order, to its job by its name.
     /// </summary>
     public class Service1 : ServiceBase
     {
@@ -47,7 +48,7 @@ namespace TorneNix
         {
             while (!m_StopEvent.WaitOne(clsFunc.WAIT_QUEUE_TIME))
             {
-                foreach (string strFile in Directory.GetFiles(CAT_PATH))
+                foreach (string strFile in Directory.GetFiles(CAT_PATH).OrderBy(f => f, StringComparer.Ordinal))
                 {
                     try
                     {

@@ -11,7 +11,7 @@ namespace SylaRioSuNapWaitList.XUtil
     {
         /// <summary>
         /// 폴더 경로(끝이 '\')와 그 하위에 있는 파일 목록
-        /// 경로를 담은 폴더부터 찾아 전체경로가 폴더 경로로 시작하는 파일만 돌려준다.
+        /// 경로를 담은 폴더부터 찾아 전체경로가 폴더 경로로 시작하는 파일만 이름순(Windows 목록 순서)으로 돌려준다.
         /// ('\'가 구분자가 아닌 곳에서는 C:\EPharmSylaRio\ 가 작업폴더 안의 이름 앞부분이 된다.)
         /// </summary>
         /// <param name="_dirPath">폴더 경로</param>
@@ -29,6 +29,7 @@ namespace SylaRioSuNapWaitList.XUtil
                     m_files.Add(file);
                 }
             }
+            m_files.Sort((a, b) => string.CompareOrdinal(a.FullName, b.FullName));
             return m_files.ToArray();
         }
 
