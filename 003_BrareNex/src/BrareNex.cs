@@ -64,10 +64,12 @@ namespace BrareNex
             try
             {
                 bb = Encoding.UTF8.GetBytes(s);
-                // This estimates the data bits for Size_Check_M: (bytes + 1) * 8 + 8. For 100
+                // This estimates the data bits for Size_Check_M: (bytes + 1) * 8 + 8, and 4 bits more
+                // past version 9's capacity (1456), where the character count takes 16 bits. For 100
                 // UTF-8 bytes it gives 816, which maps to version 6. The estimate must stay on the
                 // same scale as the table thresholds.
                 dd = ((Convert.ToInt32(bb.Length + 1)) * 8 + 8) ;
+                if (dd > 1456) dd += 4;
                 // The result is -1 when the bits go over 18672. The encoder then gets an invalid
                 // version, and any exception it throws is caught below and returns "".
                 dd = (int)Size_Check_M(ref dd);

@@ -108,6 +108,10 @@ namespace Program.Tests
             qr.Made_Qrcode(new string('A', 100), "QR", "P");
             using (var img = new Bitmap(@"C:\test.png"))
                 Assert.Equal((17 + 4 * 6) * 4, img.Width);
+            // 214 bytes: (214 + 1) * 8 + 8 + 4 = 1732 bits, past version 10's 1728: version 11.
+            qr.Made_Qrcode(new string('a', 214), "QR", "P");
+            using (var img = new Bitmap(@"C:\test.png"))
+                Assert.Equal((17 + 4 * 11) * 4, img.Width);
             Assert.Equal("", qr.Made_Qrcode(new string('A', 2400), "QR", "B"));
         }
 
