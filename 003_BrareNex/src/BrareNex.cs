@@ -108,6 +108,11 @@ namespace BrareNex
             {
                  return("");
             }
+            finally
+            {
+                // An unknown photo code or a failed save leaves the image undisposed above.
+                if (img != null) img.Dispose();
+            }
 		    return "";
 
         }
@@ -578,6 +583,11 @@ namespace BrareNex
                 catch (Exception err)
             {
                 foundUser = false;
+            }
+            finally
+            {
+                // Closing the connection also closes a reader left open by an error.
+                Conn.Dispose();
             }
 
            

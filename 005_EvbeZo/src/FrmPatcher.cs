@@ -124,6 +124,7 @@ namespace EvbeZo
                 }
 
                 catch { return false; }
+                finally { rkUserReg.Close(); }
             }
             else
                 return false;
@@ -287,8 +288,13 @@ namespace EvbeZo
             lblMsg.Text = "팜페이 실행 중";
             lblMsg.Refresh();
             progressBar.Value = 5;
-            // This runs at step 5 on both success and failure.
-            Process.Start(m_strPath + "PharmNavi.exe");
+            // This runs at step 5 on both success and failure. A start that fails (no install
+            // path read) is skipped, so the form still reports the outcome.
+            try
+            {
+                Process.Start(m_strPath + "PharmNavi.exe");
+            }
+            catch { }
         }
 
         private void FailedPatch()
