@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
+using System.Threading;
+using Solvinex.Insurance.Pharmacy;
 using Solvinex.Insurance.Pharmacy.Models.Csm;
 using Solvinex.Insurance.Pharmacy.Models.Marshal;
 using Xunit;
@@ -58,6 +61,12 @@ namespace Program.Tests
 
         string Push(string type, string body = "") => server.Ask("PUSH|90000001|" + type + "|" + body).Replace("\r", "");
 
+        static string Log()
+        {
+            string file = Path.Combine(Constants.LOG_PATH, DateTime.Now.ToString("yyyy-MM-dd") + ".txt");
+            return File.Exists(file) ? File.ReadAllText(file) : "";
+        }
+
         [Fact]
         public void Start_connects_with_the_pharmacy_code_and_Stop_ends_the_loop()
         {
@@ -94,14 +103,16 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void PA1_replies_the_paid_charges_and_the_patient_name()
+        public void PA1_replies_the_paid_charges_and_the_patient_name_and_logs_no_patient_data()
         {
             answer = Prescriptions;
+            int logged = Log().Length;
 
             string reply = Push("PA1", ClaimServer.Example("telegrams/payment.json"));
 
             Assert.Equal("000|K1|{\n  \"status\": \"200\",\n  \"data\": \"3000,5700\",\n  \"pname\": \"홍길동\"\n}", reply);
             Assert.Equal("", server.Data("claims.txt"));
+            Assert.DoesNotContain("홍길동", Log().Substring(logged));
         }
 
         [Fact]
@@ -123,6 +134,22 @@ namespace Program.Tests
 
             Assert.Equal("74:5000:", messages[0]);
             Assert.Equal("000|K1|{\n  \"status\": \"200\",\n  \"data\": \"{\\\"pharmacist\\\":\\\"김약사\\\"}\",\n  \"pname\": null\n}", reply);
+        }
+
+        [Fact]
+        public void A_reply_the_pharmacy_program_sends_while_the_client_waits_is_used()
+        {
+            answer = dwData => { new Thread(() => { Thread.Sleep(1000); csm.SendResult("{}"); }).Start(); return null; };
+
+            Assert.StartsWith("000|K1|{\n  \"status\": \"200\",\n  \"data\": \"{}\"", Push("AA1", "-"));
+        }
+
+        [Fact]
+        public void A_telegram_split_over_two_reads_or_sharing_one_read_with_another_is_answered()
+        {
+            Assert.StartsWith("000|K8|", Push("RAW", "K8|PA2|" + new string('x', 4088)));   // its end marker straddles the 4096-byte read
+
+            Assert.StartsWith("000|K9|", Push("RAW", "ISALIVE껶K9|PA2|x"));
         }
 
         [Fact]

@@ -35,6 +35,23 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void A_reply_longer_than_one_read_keeps_its_korean_text()
+        {
+            File.WriteAllText(Path.Combine(server.Folder, "insurers.txt"),
+                string.Concat(Enumerable.Range(1, 40).Select(i => $"1.2.410.200071.1.1.1.1.3.{i}|현대해상화재보험|N|Y\n")));
+
+            Assert.All(JArray.Parse(client.GetInsurers()), insurer => Assert.Equal("현대해상화재보험", (string)insurer["Name"]));
+        }
+
+        [Fact]
+        public void An_insurer_equals_an_insurer_with_the_same_code_and_not_null()
+        {
+            Assert.True(new Insurer(ClaimServer.Meritz) == new Insurer(ClaimServer.Meritz));
+            Assert.False(new Insurer() == null);
+            Assert.False(new Insurer().Equals(null));
+        }
+
+        [Fact]
         public void IsInsurerMember_tells_whether_the_patient_is_insured_there()
         {
             Assert.True(client.IsInsurerMember(ClaimServer.Rrn, ClaimServer.Meritz));
@@ -68,16 +85,18 @@ namespace Program.Tests
             Assert.Equal("타이레놀정500mg", (string)claim["prescriptions"][0]["medicines"][0]["name"]);
         }
 
-        [Fact]
-        public void Claim2_refuses_a_bundle_that_fails_validation_with_its_message()
+        [Theory]
+        [InlineData("보험청구정보.계좌번호", "계좌번호 누락")]
+        [InlineData("조제정보[0].납부한금액", "납부한금액 누락")]
+        public void Claim2_refuses_a_bundle_that_fails_validation_with_its_message(string field, string message)
         {
             JObject bundle = JObject.Parse(ClaimServer.Example("data/claim2.json"));
-            bundle["보험청구정보"]["계좌번호"] = "";
+            bundle.SelectToken(field).Replace("");
 
             JObject result = JObject.Parse(client.Claim2(bundle.ToString()));
 
             Assert.False((bool)result["isSuccess"]);
-            Assert.Equal("계좌번호 누락", (string)result["message"]);
+            Assert.Equal(message, (string)result["message"]);
             Assert.Equal("", server.Data("claims.txt"));
         }
 

@@ -47,7 +47,7 @@ namespace PharmacyTerm
         #region Comparing
         public override bool Equals(object obj) => Equals(obj as Insurer);
         public override int GetHashCode() => Code?.GetHashCode() ?? 0;
-        public bool Equals(Insurer insurer) => Code?.GetHashCode() == insurer?.Code?.GetHashCode();
+        public bool Equals(Insurer insurer) => !(insurer is null) && Code == insurer.Code;
         public static bool operator ==(Insurer a, Insurer b)
         {
             if (a is null && b is null) return true;

@@ -83,13 +83,15 @@ namespace PharmacyAPI.ImageControl
             {
                 graphic.Dispose();
             }
+            graphics.Clear();
         }
 
         void writeString(string key, PointF loacation, int pageNumber, int fontSize)
         {
             if(patientInfoDictionary.ContainsKey(key))
+            using (Font font = new Font("맑은 고딕", fontSize, FontStyle.Bold))
             graphics[pageNumber].DrawString(patientInfoDictionary[key],
-                        new Font("맑은 고딕", fontSize, FontStyle.Bold),
+                        font,
                         Brushes.Black, loacation);
         }
 
@@ -124,7 +126,7 @@ namespace PharmacyAPI.ImageControl
     internal void makeTwoDigitsForYear()
     {
       string answer = patientInfoDictionary["year"];
-      patientInfoDictionary.Add("yy", answer[2].ToString () + answer[3].ToString ());
+      patientInfoDictionary["yy"] = answer[2].ToString () + answer[3].ToString ();
     }
  
     /// <summary>

@@ -42,6 +42,13 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
         private string _evnotecResult = "empty-value";
         private readonly object _evnotecResultLock = new object();
 
+        /// <summary>
+        /// Text read past a telegram's end marker, and the bytes of a character split across reads;
+        /// they belong to the next telegram of the same connection.
+        /// </summary>
+        private readonly StringBuilder _received = new StringBuilder();
+        private readonly Decoder _decoder = Encoding.UTF8.GetDecoder();
+
         public int EvnotecHandle { get; set; }
 
         public bool IsRunning { get; private set; }
@@ -77,9 +84,8 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
         public void SendResult(string json)
         {
             ThrowExceptionIfDisposed();
-            // This blocks while GetEvnotecResult holds the same lock and polls. A reply that
-            // arrives during polling therefore lands only after that poll has ended and reset the
-            // field.
+            // GetEvnotecResult releases the lock while it waits between polls, so a reply that
+            // arrives during polling is taken by that poll.
             lock (_evnotecResultLock)
             {
                 _evnotecResult = json;
@@ -117,11 +123,11 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
                     // About 21 turns of 500 ms, so the wait gives up after roughly 10.5 seconds.
                     while (count++ <= timeoutSecond)
                     {
-                        Thread.Sleep(500);
+                        Monitor.Wait(_evnotecResultLock, 500);
                         if (_evnotecResult != "empty-value") break;
                     }
                     Log.Write("크레소티 결과 폴링 끝", nameof(CsmClient), nameof(GetEvnotecResult));
-                    Log.Write($"크레소티 결과 문자열: {_evnotecResult}", nameof(CsmClient), nameof(GetEvnotecResult));
+                    Log.Write($"크레소티 결과 문자열(encrypted): {_evnotecResult.ToEncryptedBase64Url()}", nameof(CsmClient), nameof(GetEvnotecResult));
 
                     if (_evnotecResult.IsNullOrWhitespace())
                         throw new Exception("Evnotec result is null or empty string.");
@@ -203,6 +209,8 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
 
                         client.Connect(IPAddress.Parse(Constants.CSM_SERVER_ADDRESS), Constants.CSM_AUTO_PORT);
                         Log.Write("CSM 서버와 연결됨", nameof(CsmClient));
+                        _received.Clear();
+                        _decoder.Reset();
 
                         using (NetworkStream stream = client.GetStream())
                         {
@@ -466,20 +474,24 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
 
         private string ReceiveString(NetworkStream stream)
         {
-            var builder = new StringBuilder();
+            var builder = _received;
 
-            do
+            while (builder.ToString().IndexOf(Etx) < 0)
             {
                 byte[] buffer = new byte[4096];
                 int readSize = stream.Read(buffer, 0, 4096);
                 if (readSize <= 0)
                     throw new IOException("스트림의 끝에 도달했습니다. 서버와 연결이 끊긴것같습니다.");
 
-                string chunk = buffer.GetString(0, readSize);
-                builder.Append(chunk);
-            } while (builder[builder.Length - 1] != Etx);
+                char[] chunk = new char[_decoder.GetCharCount(buffer, 0, readSize)];
+                builder.Append(chunk, 0, _decoder.GetChars(buffer, 0, readSize, chunk, 0));
+            }
 
-            return builder.ToString();
+            // One telegram up to and including its end marker; the rest waits for the next call.
+            int length = builder.ToString().IndexOf(Etx) + 1;
+            string telegram = builder.ToString(0, length);
+            builder.Remove(0, length);
+            return telegram;
         }
 
         private PaymentTelegram ReceiveTelegram(NetworkStream stream)

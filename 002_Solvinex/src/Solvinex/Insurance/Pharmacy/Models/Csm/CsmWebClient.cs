@@ -176,6 +176,8 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
         private string ReceiveString(NetworkStream stream)
         {
             var builder = new StringBuilder();
+            // Keeps the bytes of a character split across two reads until the rest arrives.
+            Decoder decoder = Encoding.UTF8.GetDecoder();
 
             do
             {
@@ -186,9 +188,9 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
                 if (readSize <= 0)
                     throw new IOException("스트림의 끝에 도달했습니다. 서버와 연결이 끊긴것같습니다.");
 
-                string chunk = buffer.GetString(0, readSize);
-                builder.Append(chunk);
-            } while (builder[builder.Length - 1] != Etx);
+                char[] chunk = new char[decoder.GetCharCount(buffer, 0, readSize)];
+                builder.Append(chunk, 0, decoder.GetChars(buffer, 0, readSize, chunk, 0));
+            } while (builder.Length == 0 || builder[builder.Length - 1] != Etx);
 
             return builder.ToString();
         }

@@ -12,7 +12,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.JsonConverters
         {
             try
             {
-                var obj = (string)reader.Value;
+                var obj = reader.Value?.ToString();
                 // Fractions are floored: "34.9" becomes "34" and "-0.5" becomes "-1". Non-numeric
                 // or empty input is logged and read as null.
                 var result = (int)Math.Floor(double.Parse(obj));

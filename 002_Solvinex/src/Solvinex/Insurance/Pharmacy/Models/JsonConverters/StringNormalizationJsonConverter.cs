@@ -15,9 +15,8 @@ namespace Solvinex.Insurance.Pharmacy.Models.JsonConverters
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            // ReadAsString moves to the next token instead of reading the current one, so this
-            // converter only fits when the reader is positioned before the value.
-            return reader.ReadAsString().RemoveHyphen();
+            // The reader is already on the value; its text is taken without moving on.
+            return reader.Value?.ToString().RemoveHyphen();
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

@@ -53,15 +53,14 @@ namespace Solvinex.Insurance.Pharmacy.Models.Primitives
         /// <returns><see langword="true"/> if the specified object is equal to the current object; otherwise, <see langword="false"/>.</returns>
         public override bool Equals(object obj)
         {
-            // Equality compares only the hash codes of the digit-only strings, so two different
-            // numbers with colliding hashes would count as equal.
+            // Equality compares the digit-only strings.
             var other = obj as Contact;
             if (other == null)
             {
                 return false;
             }
 
-            return GetHashCode() == other.GetHashCode();
+            return _contact == other._contact;
         }
 
         /// <summary>

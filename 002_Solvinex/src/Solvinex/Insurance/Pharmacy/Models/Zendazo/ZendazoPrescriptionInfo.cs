@@ -18,8 +18,8 @@ namespace Solvinex.Insurance.Pharmacy.Models.Zendazo
         /// <returns>The prescription information in the common format.</returns>
         public PrescriptionInfo Normalize()
         {
-            // int.Parse throws on an empty or non-numeric amount or day count; Validate does not
-            // check PaidAmount, so Normalize can still throw after a successful validation.
+            // int.Parse throws on an empty or non-numeric amount or day count; Validate rejects the
+            // empty ones first.
             var result = new PrescriptionInfo
             {
                 ReceiptNumber = ReceiptNumber,
@@ -162,6 +162,14 @@ namespace Solvinex.Insurance.Pharmacy.Models.Zendazo
             {
                 result.IsValid = false;
                 result.Message = "비급여총액 누락";
+                return result;
+            }
+
+            //납부한금액
+            if (CommonUtility.IsNullOrWhitespace(PaidAmount))
+            {
+                result.IsValid = false;
+                result.Message = "납부한금액 누락";
                 return result;
             }
 
