@@ -8,10 +8,12 @@ namespace Program.Tests
     /// <summary>The rules of 001's approval and cancel entries, called in-process in a CatSite folder.</summary>
     public class CatApprovalRuleTests
     {
-        static bool Approve(CatSite site, params string[] lines)
+        static bool Approve(CatSite site, params string[] lines) => ApproveAt(site, CatSite.Now, lines);
+
+        static bool ApproveAt(CatSite site, string apprdt, params string[] lines)
         {
             string[] read = null;
-            return clsApproval.approval_PM2000(site.Drop("APPR.txt", lines), CatSite.Now, ref read);
+            return clsApproval.approval_PM2000(site.Drop("APPR.txt", lines), apprdt, ref read);
         }
 
         static bool Cancel(CatSite site, params string[] lines)
@@ -44,6 +46,54 @@ namespace Program.Tests
                 Assert.Equal(new[] { "P001|5000|1|5000", "P002|3000|2|0" }, site.Rows("SELECT SERPRES, PRESAMT, SEQ, PAYAMT FROM SALEPRES ORDER BY SERPRES"));
                 Assert.Empty(site.Rows("SELECT * FROM SALEMAIN"));
                 Assert.Empty(site.Rows("SELECT * FROM SALEAPPR"));
+                // Each prescription keeps its own total for a retry and the sheet.
+                Assert.Equal(new[] { "5000", "3000" }, new[] { "S10", "S11" }.Select(a => CatSite.Cell(site.Sheet(CatSite.MonthFile, CatSite.DaySheet), a)));
+            }
+        }
+
+        [Fact]
+        public void APaymentWithoutASaleLineIsSentToTheCloudAndWrittenToTheSheet()
+        {
+            using (var site = new CatSite("cat-nosale", "클라우드방식설정=Y"))
+            {
+                Assert.True(Approve(site, "", CatSite.Payment("0", "0", "5000", "C", "12345678", "P001‡20240105‡1‡C001‡5000")));
+                Assert.Equal(new object[] { "12345678" }, site.Cloud("approvals").Select(a => a["apprno"]));
+                Assert.Equal(new[] { "12345678", "P001" }, new[] { "G10", "N10" }.Select(a => CatSite.Cell(site.Sheet(CatSite.MonthFile, CatSite.DaySheet), a)));
+            }
+        }
+
+        [Fact]
+        public void AProductWithAShortBarcodeIsSold()
+        {
+            using (var site = new CatSite("cat-short"))
+            {
+                Assert.True(Approve(site, CatSite.Sale("9091", "909", "12‡10000‡5000‡2‡0"), CatSite.Payment("9091", "909", "0", "C", "12345678")));
+                Assert.Equal(new[] { "12|2.00" }, site.Rows("SELECT BARCODE, QTY FROM SALESUB"));
+            }
+        }
+
+        [Fact]
+        public void APaymentWithNeitherPrescriptionsNorProductsKeepsItsRow()
+        {
+            using (var site = new CatSite("cat-empty"))
+            {
+                Assert.True(Approve(site, CatSite.Sale("9091", "909"), CatSite.Payment("9091", "909", "0", "C", "11111111")));
+                Assert.True(Approve(site, CatSite.Sale("9091", "909"), CatSite.Payment("9091", "909", "0", "C", "22222222")));
+                var sheet = site.Sheet(CatSite.MonthFile, CatSite.DaySheet);
+                Assert.Equal(new[] { "1", "11111111", "2", "22222222", "2" }, new[] { "A10", "G10", "A11", "G11", "E5" }.Select(a => CatSite.Cell(sheet, a)));
+            }
+        }
+
+        [Fact]
+        public void TheSameMonthOfLastYearKeepsItsOwnFile()
+        {
+            using (var site = new CatSite("cat-lastyear"))
+            {
+                string sale = CatSite.Sale("9091", "909", "8806521001234‡10000‡5000‡2‡0"), payment = CatSite.Payment("9091", "909", "0", "C", "12345678");
+                Assert.True(ApproveAt(site, System.DateTime.Now.AddYears(-1).ToString("yyyyMMddHHmmss"), sale, payment));
+                Assert.True(Approve(site, sale, payment));
+                var sheet = site.Sheet(CatSite.MonthFile, CatSite.DaySheet);
+                Assert.Equal(new[] { "1", "", "1" }, new[] { "A10", "A11", "E5" }.Select(a => CatSite.Cell(sheet, a)));
             }
         }
 
@@ -96,6 +146,19 @@ namespace Program.Tests
                 var sheet = site.Sheet(CatSite.MonthFile, CatSite.DaySheet);
                 Assert.Equal(new[] { "", "카드 취소", "99999999", "-4545", "-5000" }, new[] { "V10", "D11", "G11", "I11", "K11" }.Select(a => CatSite.Cell(sheet, a)));
                 Assert.Contains("해당하는 승인번호를 못찾았습니다", site.Log());
+            }
+        }
+
+        [Fact]
+        public void ACancelWhoseApprovalDayIsNotInTheFileIsWrittenWithTheCancelAmounts()
+        {
+            using (var site = new CatSite("cat-cancel-noday"))
+            {
+                string otherDay = System.DateTime.Now.ToString("yyyyMM") + (System.DateTime.Now.Day == 1 ? "02" : "01") + "120000";
+                Assert.True(ApproveAt(site, otherDay, CatSite.Sale("9091", "909", "8806521001234‡10000‡5000‡2‡0"), CatSite.Payment("9091", "909", "0", "C", "11111111")));
+                Assert.True(Cancel(site, "김취소‡4545‡455", CatSite.Payment("4545", "455", "0", "C", "99999999")));
+                var sheet = site.Sheet(CatSite.MonthFile, CatSite.DaySheet);
+                Assert.Equal(new[] { "99999999", "-4545", "-455", "-5000", "0", "-4545" }, new[] { "G10", "I10", "J10", "K10", "B6", "C6" }.Select(a => CatSite.Cell(sheet, a)));
             }
         }
     }

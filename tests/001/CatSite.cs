@@ -81,7 +81,7 @@ namespace Program.Tests
 
         public bool Exists(string excelFile) => File.Exists(Path.Combine(Dir, "C:\\SYLARIO\\EXCEL\\" + excelFile));
 
-        public static string MonthFile => "승인내역_" + DateTime.Now.ToString("MM") + "월.xls";
+        public static string MonthFile => "승인내역_" + DateTime.Now.ToString("yyyy") + "년" + DateTime.Now.ToString("MM") + "월.xls";
         public static string DaySheet => DateTime.Now.ToString("MM") + "월" + DateTime.Now.ToString("dd") + "일";
 
         public ISheet Sheet(string excelFile, string sheet)

@@ -16,10 +16,11 @@ namespace Program.Tests
             using (var site = new CatSite("cat-upload"))
             {
                 site.Exec("INSERT INTO CDITEM VALUES ('D002', '08806521001241', '', '게보린', '삼진제약', '10', '정', 2500, 1500); INSERT INTO IMSTOCK VALUES ('D002', -3)");
+                site.Exec("INSERT INTO CDITEM VALUES ('D003', '8806521001258', '', '판콜', '동화약품', '10', '정', 1000, 500); INSERT INTO IMSTOCK VALUES ('D003', 2.5)");
                 site.StartService();
                 site.Drop("BRIDGE_SAVE");
-                Assert.True(Repo.WaitFor(() => site.Cloud("items").Count == 2, 20000));
-                Assert.Equal(new[] { "8806521001234|8806521001234|타이레놀|10|0|2000|3000", "8806521001241|08806521001241|게보린|3|1|1500|2500" },
+                Assert.True(Repo.WaitFor(() => site.Cloud("items").Count == 3, 20000));
+                Assert.Equal(new[] { "8806521001234|8806521001234|타이레놀|10|0|2000|3000", "8806521001241|08806521001241|게보린|3|1|1500|2500", "8806521001258|8806521001258|판콜|2|0|500|1000" },
                     site.Cloud("items").Select(i => string.Join("|", new[] { "barcode", "stdcode", "goodsname", "count", "minus", "in_unit", "my_unit" }.Select(k => i[k]))).OrderBy(s => s));
             }
         }
@@ -91,10 +92,10 @@ namespace Program.Tests
             {
                 site.Exec("DELETE FROM CDITEM; INSERT INTO CDITEM (DRUGCODE, CD_CD_BARCODE) VALUES ('D1', '000000001238806521001234'), ('D2', '08806521001241'),"
                     + " ('D3', '998806521001258'), ('D4', '9998806521001265'), ('D5', '010880652100127217'), ('D6', '123456789012345678')");
-                site.Exec("INSERT INTO CDITEM (DRUGCODE, CD_CD_BARCODE, BARCODE) VALUES ('D7', '8806521009999', ' 12345 ')");
+                site.Exec("INSERT INTO CDITEM (DRUGCODE, CD_CD_BARCODE, BARCODE) VALUES ('D7', '8806521009999', ' 12345 '), ('D8', '12', '')");
                 Upload(site, CatSite.Bizno);
                 Assert.Equal(new[] { "1238806521001234>8806521001234", "08806521001241>8806521001241", "998806521001258>8806521001258", "9998806521001265>8806521001265",
-                    "010880652100127217>8806521001272", "123456789012345678>123456789012345678", "8806521009999>12345" },
+                    "010880652100127217>8806521001272", "123456789012345678>123456789012345678", "8806521009999>12345", "12>12" },
                     site.Cloud("items").Select(i => i["stdcode"] + ">" + i["barcode"]));
             }
         }

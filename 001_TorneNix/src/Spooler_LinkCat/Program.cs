@@ -40,12 +40,15 @@ namespace Spooler_LinkCat
                         ManagedInstallerClass.InstallHelper(new string[] { "/u", Assembly.GetExecutingAssembly().Location });
                         break;
                     case "-start":
+                        // Waits until the service has stopped or is running; only a stopped one is started.
                         do
                         {
                             Thread.Sleep(1000);
+                            sc.Refresh();
                         }
-                        while (sc.Status != ServiceControllerStatus.Stopped && sc.Status != ServiceControllerStatus.StopPending);
-                        sc.Start();
+                        while (sc.Status != ServiceControllerStatus.Stopped && sc.Status != ServiceControllerStatus.Running);
+                        if (sc.Status == ServiceControllerStatus.Stopped)
+                            sc.Start();
                         break;
                     case "-stop":
                         sc.Stop();
@@ -58,8 +61,9 @@ namespace Spooler_LinkCat
                         do
                         {
                             Thread.Sleep(1000);
+                            sc.Refresh();
                         }
-                        while (sc.Status != ServiceControllerStatus.Stopped && sc.Status != ServiceControllerStatus.StopPending);
+                        while (sc.Status != ServiceControllerStatus.Stopped);
                         sc.Start();
                         break;
                 }

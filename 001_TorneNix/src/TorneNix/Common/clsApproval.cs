@@ -56,11 +56,12 @@ namespace TorneNix.Common
 
                 log_Write(0, "단말기 파일 삭제가 완료 되었습니다.");
                 string[] saledata = strLines[0].Split('‡');      // 판매 내역
-                clsSaleData saledatastrt = null;
+                clsSaleData saledatastrt = new clsSaleData();
+                saledatastrt.products = new clsProduct[0];
                 int nSaledateCnt = 0;
 
                 // A sale line without any '‡' means there are no over-the-counter items. In that
-                // case nSaledateCnt stays 0 and saledatastrt stays null.
+                // case nSaledateCnt stays 0 and saledatastrt stays an empty sale with no products.
                 if (saledata.Length > 1) {
                     log_Write(0, "nSaledateCnt : " + nSaledateCnt.ToString());
                     // Field 5 is the product count. saledata_Set reads that many 5-field groups
@@ -613,21 +614,21 @@ namespace TorneNix.Common
                                 {
                                     double dPrivAmt = 0;
                                     string presAmt = cls_Data_Pres.totamt;
+                                    string payAmt = cls_Data_Pres.totamt;
                                     log_Write(0, "토탈 값 : " + cls_Data_Pres.totamt);
                                     // Only the first prescription gets strSeq "1" and keeps its
-                                    // total. Every later one is sent with totamt "0", while
-                                    // presAmt still carries its original value. Note that this
-                                    // overwrites the stored totamt, which the cloud and
-                                    // spreadsheet steps read later.
+                                    // total. Every later one is sent with payAmt "0", while
+                                    // presAmt carries its original value. The stored totamt is
+                                    // left as it is for a retry and the cloud and spreadsheet.
                                     if (strSeq.CompareTo("2") == 0)
                                     {
                                         log_Write(0, cls_Data_Pres.totamt);
-                                        cls_Data_Pres.totamt = "0";
-                                        log_Write(0, cls_Data_Pres.totamt);
+                                        payAmt = "0";
+                                        log_Write(0, payAmt);
                                     }
                                     string sRetDiv = sqlTransactionDb.Isalepres_Update(sunabStrt.apprdt.Substring(0, 8), cls_Data_Pres.serpres, "0", "0", apprdiv, med_apprdiv, sunabStrt.termno, dPrivAmt.ToString(), dPrivAmt.ToString()
                                             , "0", med_otccashamt, med_modifydiv, med_cashreceiptno, "1", health, health_cardrecno, presAmt, "0", med_excepfreeamt, health_excepfreeamt
-                                            , health_cashrecno, med_excepfreeamt, strSeq, health_modifydiv, sunabStrt.apprdt, cls_Data_Pres.totamt, sunabStrt.divapp, "", out strPres);
+                                            , health_cashrecno, med_excepfreeamt, strSeq, health_modifydiv, sunabStrt.apprdt, payAmt, sunabStrt.divapp, "", out strPres);
                                     if (!sRetDiv.Equals(""))
                                     {
                                         log_Write(0, "처방전 연동 결제 작업 중 오류\r\n" + sRetDiv);
@@ -684,8 +685,7 @@ namespace TorneNix.Common
                 }
 
                 // Cloud sending runs whether or not the database step ran. Its result is only
-                // logged and never changes the return value. It reads saledatastrt members, so a
-                // file with no sale line throws here and the method returns false.
+                // logged and never changes the return value.
                 if (bPharmState == true)
                 {
                     log_Write(0, "클라우드 승인 저장 시작");
@@ -975,8 +975,7 @@ namespace TorneNix.Common
             string strBarcode = "";                                         // 조작된 바코드
             int nNumber = strOriginal.Length;                               // 원본 바코드 길이체크
             if (nNumber <= 0) return "";
-            // Any barcode shorter than 3 characters throws here, before the length checks run.
-            log_Write(0, strOriginal.Substring(0, 3).CompareTo("880").ToString());
+            log_Write(0, strOriginal.Substring(0, Math.Min(nNumber, 3)).CompareTo("880").ToString());
             log_Write(0, nNumber.ToString());
             // 길이가 13자리 미만일 경우
             if (nNumber < 13)
@@ -1028,7 +1027,7 @@ namespace TorneNix.Common
 
         /// <summary>
         /// Appends to a daily file under C:\Sylario\log, which must already exist. Any presDiv other
-        /// than 0 or 1 writes no prefix. The hh format is a 12-hour clock with no AM/PM marker.
+        /// than 0 or 1 writes no prefix. The time is on a 24-hour clock.
         /// </summary>
         private static void log_Write(int presDiv, string message)
         {
@@ -1037,11 +1036,11 @@ namespace TorneNix.Common
 
             if (presDiv == 0)
             {
-                strLogType = string.Format("{0:yyyy-MM-dd hh:mm:ss}", DateTime.Now) + " [PM2000 승인] ";
+                strLogType = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now) + " [PM2000 승인] ";
             }
             else if (presDiv == 1)
             {
-                strLogType = string.Format("{0:yyyy-MM-dd hh:mm:ss}", DateTime.Now) + " [PM2000 취소] ";
+                strLogType = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now) + " [PM2000 취소] ";
             }
 
             string strFileName = string.Format("{0:yyyyMMdd}", DateTime.Now) + ".txt";

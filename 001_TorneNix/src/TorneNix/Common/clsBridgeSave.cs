@@ -155,8 +155,10 @@ namespace TorneNix.Common
 
                     if (fpack.ToString() != null)
                     {
-                        // int.Parse throws on an empty or non-numeric IM_QT_SALE_DEBIT.
-                        count = int.Parse(fqt_onhand.ToString());
+                        // An empty IM_QT_SALE_DEBIT counts as 0 and a decimal one as its whole part.
+                        double dCount = 0;
+                        double.TryParse(fqt_onhand.ToString(), out dCount);
+                        count = (int)dCount;
 
                         if (count >= 0)
                             fqt_onhand = "0";
@@ -195,15 +197,14 @@ namespace TorneNix.Common
 
             if (presDiv == 0)
             {
-                strLogPord = string.Format("{0:yyyy-MM-dd hh:mm:ss}", DateTime.Now) + " [PM2000 승인] ";
+                strLogPord = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now) + " [PM2000 승인] ";
             }
             else if (presDiv == 1)
             {
-                strLogPord = string.Format("{0:yyyy-MM-dd hh:mm:ss}", DateTime.Now) + " [PM2000 취소] ";
+                strLogPord = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now) + " [PM2000 취소] ";
             }
 
-            // One file per calendar day. The hh format is 12-hour, so morning and afternoon
-            // entries show the same hour.
+            // One file per calendar day, with the time on a 24-hour clock.
             string logfile = string.Format("{0:yyyyMMdd}", DateTime.Now) + ".txt";
 
             // The log directory must already exist, because AppendAllText creates only the file.
@@ -227,7 +228,7 @@ namespace TorneNix.Common
                 return "";
 
 
-            log_Write(0, strOriginal.Substring(0, 3).CompareTo("880").ToString());
+            log_Write(0, strOriginal.Substring(0, Math.Min(nNumber, 3)).CompareTo("880").ToString());
 
             log_Write(0, nNumber.ToString());
 

@@ -92,7 +92,7 @@ namespace TorneNix.Common
         /// </summary>
         public static void errlog_Write(string message)
         {
-            string strLogType = string.Format("{0:yyyy-MM-dd hh:mm:ss}", DateTime.Now) + " [ERROR] ";
+            string strLogType = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now) + " [ERROR] ";
             string strLogPath = "C:\\Sylario\\log\\";
             string strFileName = string.Format("{0:yyyyMMdd}", DateTime.Now) + ".txt";
             File.AppendAllText(strLogPath + strFileName, strLogType + message + "\r\n");

@@ -142,7 +142,8 @@ namespace TorneNix.Common
                     log_Write(0, "저장 완료");
                 }
 
-                _wb.Close(true, Type.Missing, Type.Missing);
+                // The new workbook has a path only after SaveAs, so it is closed without saving.
+                _wb.Close(false, Type.Missing, Type.Missing);
 
                 _excel.Quit();
             }
@@ -216,9 +217,9 @@ namespace TorneNix.Common
             }
             clsCommon.SetDirectorySecurity(excelpath);
 
-            // The file name holds only the month and no year, so the same month in a later year
-            // reopens and appends to last year's file.
-            string newFileName = "승인내역_" + apprdt.Substring(4, 2) + "월.xls";
+            // The file name holds the year and the month, so the same month of a later year gets
+            // its own file.
+            string newFileName = "승인내역_" + apprdt.Substring(0, 4) + "년" + apprdt.Substring(4, 2) + "월.xls";
 
             string sSheetDayName = apprdt.Substring(4, 2) + "월" + apprdt.Substring(6, 2) + "일";
 
@@ -526,7 +527,12 @@ namespace TorneNix.Common
 
                 }
                 // sRow is the last line this payment used. If there are no prescriptions and no
-                // products, k stays 0 and the border goes on the row above the entry.
+                // products, the payment row alone gets its column-T number for the next-row scan.
+                if (k == 0)
+                {
+                    _ws.Cells[nRow, 20] = j.ToString();
+                    k++;
+                }
                 int sRow = nRow + k - 1;
                 _addFromCell = "A" + sRow.ToString().Trim();
                 _addToCell = "V" + sRow.ToString().Trim();
@@ -656,7 +662,7 @@ namespace TorneNix.Common
             clsCommon.SetDirectorySecurity(excelpath);
 
 
-            string newFileName = "승인내역_" + apprdt.Substring(4, 2) + "월.xls";
+            string newFileName = "승인내역_" + apprdt.Substring(0, 4) + "년" + apprdt.Substring(4, 2) + "월.xls";
             string sSheetDayName = apprdt.Substring(4, 2) + "월" + apprdt.Substring(6, 2) + "일";
             excelFilePath = excelpath + "\\" + newFileName;
 
@@ -795,13 +801,13 @@ namespace TorneNix.Common
                         _ws.Name = sSheetDayName;
 
                         // When the original line was not found and today's sheet is newly created,
-                        // these fixed amounts replace the approval amounts in the cancellation
-                        // line and in the totals.
+                        // the cancel line's own amounts (it has no ETC amount) replace the approval
+                        // amounts in the cancellation line and in the totals.
                         if (!bIsFindSheet)
                         {
                             clssunabdata.otcamt = clscanceldata.otcamt;
-                            clssunabdata.vatamt = "0";
-                            clssunabdata.etcamt = "1004";
+                            clssunabdata.vatamt = clscanceldata.vatamt;
+                            clssunabdata.etcamt = "0";
                         }
                         SheetAttribute(ref _ws, sSheetDayName);
                     }
@@ -1178,14 +1184,13 @@ namespace TorneNix.Common
             string LOG_DIR = "C:\\Sylario\\log\\";
             if (presDiv == 0)
             {
-                // The "hh" format gives a 12-hour clock with no AM/PM marker, so morning and
-                // afternoon entries look the same. Any other presDiv value leaves the prefix
+                // The time is on a 24-hour clock. Any other presDiv value leaves the prefix
                 // empty.
-                logText = String.Format("{0:yyyy-MM-dd hh:mm:ss}", System.DateTime.Now) + " [PM2000 승인] ";
+                logText = String.Format("{0:yyyy-MM-dd HH:mm:ss}", System.DateTime.Now) + " [PM2000 승인] ";
             }
             else if (presDiv == 1)
             {
-                logText = String.Format("{0:yyyy-MM-dd hh:mm:ss}", System.DateTime.Now) + " [PM2000 취소] ";
+                logText = String.Format("{0:yyyy-MM-dd HH:mm:ss}", System.DateTime.Now) + " [PM2000 취소] ";
             }
 
             String LOG_FILE = string.Format("{0:yyyyMMdd}", System.DateTime.Now) + ".txt";
