@@ -517,8 +517,8 @@ namespace SylaRioSuNapWaitList
                 fileInfo = null;
                 accSub_BatchSaveM = new AccSub_BatchSaveM(_xsql);
 
-                // Every file in this run is written inside this one transaction. It is committed
-                // after the loop and rolled back only if an exception reaches this method.
+                // Each file is written inside its own transaction: it is committed after the file's
+                // handler and the next one begun, and rolled back if an exception reaches this method.
                 _xsql.Begin();
                 fileInfo = XFile.DirectoryListFileInfo(@"C:\EPharmSylaRio\");
                 AddErorrLog("3.DB접속완료 - 승인 및 취소 처리 시작");
@@ -532,10 +532,10 @@ namespace SylaRioSuNapWaitList
                         continue;
                     }
 
-                    // Each handler catches and logs its own exceptions without rethrowing, so one
-                    // bad file does not stop the loop, and the shared transaction is still
-                    // committed at the end.
-                    switch (m_fileName.Substring(0, 4)) {
+                    // Each handler catches and logs its own exceptions without rethrowing and rolls
+                    // back that file's rows, so one bad file does not stop the loop and the files
+                    // before it stay committed.
+                    switch (ZENDAZO.C02_Function.XStringEx.XString.SubString(m_fileName, 0, 4)) {
                         case "APPR":
                             accSub_BatchSaveM.ValueClear();
                             AccpectToAccsub(m_fileName, _xsql);
@@ -545,6 +545,8 @@ namespace SylaRioSuNapWaitList
                             CancelToAccsub(m_fileName, _xsql);
                             break;
                     }
+                    _xsql.Commit();
+                    _xsql.Begin();
                 }
                 AddErorrLog("X.정상완료 ");
                 _xsql.Commit();
@@ -560,7 +562,9 @@ namespace SylaRioSuNapWaitList
             }
             finally {
                 db = null;
-                dt.Dispose();
+                if (dt != null) {
+                    dt.Dispose();
+                }
             }
         }
         #endregion
@@ -647,7 +651,9 @@ namespace SylaRioSuNapWaitList
                 xml = null;
                 db = null;
                 _xsql = null;
-                dt.Dispose();
+                if (dt != null) {
+                    dt.Dispose();
+                }
             }
         }
         #endregion
@@ -733,7 +739,8 @@ namespace SylaRioSuNapWaitList
                 sr.ReadLine();
 
                 AddErorrLog("5. 조제결제정보");
-                strLine = sr.ReadLine();
+                // A file holding only its header line gives no second line: it counts as empty.
+                strLine = sr.ReadLine() ?? string.Empty;
 
                 //파일 스트림을 닫는다.                
                 sr.Close();
@@ -904,26 +911,30 @@ namespace SylaRioSuNapWaitList
                 }
                 #endregion
 
-                AddErorrLog("7. 결제정보 파일 백업 " + _fileName);
-
-                //SALE_00003494-2019-12-11 09:49:39.txt
-                File.Copy(@"C:\EPharmSylaRio\" + _fileName, this.m_accpectBackPath + _fileName, true);
-                AddErorrLog("8. 결제정보 기존파일 삭제 " + _fileName);
-                File.Delete(@"C:\EPharmSylaRio\" + _fileName);
-
-                // BatchSave runs only after the source file is backed up and deleted.
+                // BatchSave runs before the source file is backed up and deleted, so a file whose
+                // rows fail to save stays in place for the next run.
                 accSub_BatchSaveM.M_AccSub_BatchM = this.accSub_Batch;
 
                 //결제정보 저장
                 if (accSub_BatchSaveM.M_AccSub_BatchM != null) {
-                    AddErorrLog("9. 결제정보 저장 시작");
+                    AddErorrLog("7. 결제정보 저장 시작");
                     accSub_BatchSaveM.BatchSave();
-                    AddErorrLog("10. 결제정보 저장 완료");
+                    AddErorrLog("8. 결제정보 저장 완료");
                 }
+
+                AddErorrLog("9. 결제정보 파일 백업 " + _fileName);
+
+                //SALE_00003494-2019-12-11 09:49:39.txt
+                File.Copy(@"C:\EPharmSylaRio\" + _fileName, this.m_accpectBackPath + _fileName, true);
+                AddErorrLog("10. 결제정보 기존파일 삭제 " + _fileName);
+                File.Delete(@"C:\EPharmSylaRio\" + _fileName);
                 AddErorrLog("11. 결제정보 저장 루틴 완료");
             }
             catch(Exception ex)
             {
+                // The rows this file saved so far are rolled back; the caller begins the next
+                // transaction.
+                _xsql.Rollback();
                 AddErorrLog(ex.ToString());
             }
             finally
@@ -969,13 +980,17 @@ namespace SylaRioSuNapWaitList
                 sr.ReadLine();
 
                 AddErorrLog("5. 조제결제취소정보");
-                m_ReadData = sr.ReadLine();
+                m_ReadData = sr.ReadLine() ?? string.Empty;
 
                 //파일 스트림을 닫는다. - 이유는 모르지만 파일이안지워짐
                 sr.Close();
 
                 string[] split = null;
                 split = m_ReadData.Split('‡');
+
+                if (m_ReadData == string.Empty) {
+                    return;
+                }
 
                 // A zero total in split[2] means nothing to store. The file is still moved to the
                 // backup folder so it is not picked up again.
@@ -1062,8 +1077,8 @@ namespace SylaRioSuNapWaitList
                 DataTable dt = null;
                 dt = GetFindAgreeNoToPrsCode(split[4].ToString(), split[3].ToString(), _xsql);
                 // The first matching ACS_CODE overwrites the package number taken from split[11].
-                // With no matching uncancelled row, Rows[0] throws, and the catch below only logs
-                // it.
+                // With no matching uncancelled row, Rows[0] throws, and the catch below logs it and
+                // the file stays in place.
                 accSub_BatchSaveM.M_Acs_PackgNo = dt.Rows[0]["ACS_CODE"].ToString();
 
                 if (accSub_BatchSaveM.M_Acs_PackgNo == string.Empty) {
@@ -1137,26 +1152,30 @@ namespace SylaRioSuNapWaitList
                 dt = null;
                 #endregion
 
-                AddErorrLog("7. 결제취소정보 파일 백업 " + _fileName);
-                //SALE_00003494-2019-12-11 09:49:39.txt
-                File.Copy(@"C:\EPharmSylaRio\" + _fileName, this.m_cancelBackPath + _fileName, true);
-
-                AddErorrLog("8. 결제취소정보 기존파일 삭제 " + _fileName);
-                File.Delete(@"C:\EPharmSylaRio\" + _fileName);
-
-                // BatchSave runs only after the source file is backed up and deleted.
+                // BatchSave runs before the source file is backed up and deleted, so a file whose
+                // rows fail to save stays in place for the next run.
                 accSub_BatchSaveM.M_AccSub_BatchM = this.accSub_Batch;
 
                 //결제정보 저장
                 if (accSub_BatchSaveM.M_AccSub_BatchM != null) {
-                    AddErorrLog("9. 결제취소정보 저장 시작");
+                    AddErorrLog("7. 결제취소정보 저장 시작");
                     accSub_BatchSaveM.BatchSave();
-                    AddErorrLog("10. 결제취소정보 저장 완료");
+                    AddErorrLog("8. 결제취소정보 저장 완료");
                 }
+
+                AddErorrLog("9. 결제취소정보 파일 백업 " + _fileName);
+                //SALE_00003494-2019-12-11 09:49:39.txt
+                File.Copy(@"C:\EPharmSylaRio\" + _fileName, this.m_cancelBackPath + _fileName, true);
+
+                AddErorrLog("10. 결제취소정보 기존파일 삭제 " + _fileName);
+                File.Delete(@"C:\EPharmSylaRio\" + _fileName);
                 AddErorrLog("11. 결제취소정보 저장 루틴 완료");
             }
             catch (Exception ex)
             {
+                // The rows this file saved so far are rolled back; the caller begins the next
+                // transaction.
+                _xsql.Rollback();
                 AddErorrLog(ex.ToString());
             }
             finally
@@ -1358,8 +1377,8 @@ namespace SylaRioSuNapWaitList
             }
             catch (Exception ex)
             {
-                // Unlike the other importers, this one rethrows, so the caller rolls back and
-                // returns false.
+                // Like the cancel importer, this one rethrows, so the caller rolls back and returns
+                // false.
                 AddErorrLog(ex.ToString());
                 throw ex;
             }
@@ -1470,8 +1489,8 @@ namespace SylaRioSuNapWaitList
                 DataTable dt = null;
                 dt = GetFindAgreeNoToPrsCode(split[4].ToString(), split[3].ToString(), _xsql);
                 // The first matching ACS_CODE overwrites the package number taken from split[11].
-                // With no matching uncancelled row, Rows[0] throws, and the catch below only logs
-                // it.
+                // With no matching uncancelled row, Rows[0] throws, and the catch below logs and
+                // rethrows it.
                 accSub_BatchSaveM.M_Acs_PackgNo = dt.Rows[0]["ACS_CODE"].ToString();
 
                 if (accSub_BatchSaveM.M_Acs_PackgNo == string.Empty) {
@@ -1563,9 +1582,9 @@ namespace SylaRioSuNapWaitList
             }
             catch (Exception ex)
             {
-                // Errors here are logged only and not rethrown, so the caller still commits and
-                // returns true.
+                // Errors here are logged and rethrown, so the caller rolls back and returns false.
                 AddErorrLog(ex.ToString());
+                throw ex;
             }
             finally
             {

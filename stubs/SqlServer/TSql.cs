@@ -35,8 +35,9 @@ namespace SqlServer
             string[] parts = Regex.Split(sql, @"('(?:[^']|'')*')");   // code at even indexes, string literals at odd ones
             for (int i = 0; i < parts.Length; i += 2)
             {
-                // Table hints: "WITH (NOLOCK)", "WITH(NOLOCK)" and the old "alias (NOLOCK)" form.
-                string code = Regex.Replace(parts[i], @"\bWITH\s*\(\s*NOLOCK\s*\)|\(\s*NOLOCK\s*\)", " ", I);
+                // Table hints: "WITH (NOLOCK)", "WITH(NOLOCK)", the old "alias (NOLOCK)" form and "WITH (UPDLOCK, HOLDLOCK)"
+                // (a transaction here holds SQLite's write lock from its first statement, which serializes as those locks would).
+                string code = Regex.Replace(parts[i], @"\bWITH\s*\(\s*(?:NOLOCK|UPDLOCK\s*,\s*HOLDLOCK)\s*\)|\(\s*NOLOCK\s*\)", " ", I);
                 // EP_PHARM.DBO.ACCSUB, [dbo].Pharm_User: the connection's database is the only one.
                 code = Regex.Replace(code, @"(?:\[\w+\]\.|\b\w+\.)?(?:\[dbo\]|\bdbo)\.", "", I);
                 code = Regex.Replace(code, @"\bISNULL\s*\(", "IFNULL(", I);

@@ -1,6 +1,9 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using SylaRioSuNapWaitList.Accsub;
+using SylaRioSuNapWaitList.XDataBase;
 using SylaRioSuNapWaitList.XUtil;
 using Xunit;
 
@@ -96,6 +99,7 @@ namespace Program.Tests
             TerminalFile("APPR_0001.txt", Line("APPR", 15000, "C", "30001234", "9410-1234", "2000000001", 15000));
             TerminalFile(@"sub\APPR_0002.txt", Line("APPR", 15000, "C", "30005678", "9410-1234", "2000000001", 15000));
             TerminalFile("NOTE.txt", "other");
+            TerminalFile("ab", "other");
 
             call.AccpectAndCancelDataChk();
 
@@ -106,7 +110,7 @@ namespace Program.Tests
             Assert.True(File.Exists(@"C:\EPharmSylaRioLog\승인내역\" + Today + @"\APPR_0001.txt"));
             Assert.True(File.Exists(@"C:\EPharmSylaRioLog\취소내역\" + Today + @"\CANL_0001.txt"));
             Assert.True(File.Exists(@"C:\EPharmSylaRio\sub\APPR_0002.txt"));
-            Assert.True(File.Exists(@"C:\EPharmSylaRio\NOTE.txt"));
+            Assert.True(File.Exists(@"C:\EPharmSylaRio\NOTE.txt") && File.Exists(@"C:\EPharmSylaRio\ab"));
             Assert.Contains("X.정상완료", File.ReadAllText(@"C:\EPharmSylaRioLog\log\" + Today + @"\log.txt"));
             Assert.Equal("2000000001|홍길동|800101|15000|0101234567|", call.GetEpharmSetupChk());
         }
@@ -182,17 +186,69 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void MissingSetupOrBrokenLine_GivesEmptyOrFalseAndStoresNothing()
+        public void MissingSetupBrokenLineOrUnknownCancel_GivesEmptyOrFalseAndStoresNothing()
         {
             Prescription("2000000001", "C1", Today, 15000);
             Assert.False(call.AccpectAndCancelDataChk("APPR", Line("APPR", 15000, "C", "30001234", "9410-1234", "2000000001", 15000).Replace("‡1‡2000000001", "‡2‡2000000001")));
+            Assert.False(call.AccpectAndCancelDataChk("CANL", Line("CANL", 15000, "C", "30009999", "9410-1234", "2000000001", 15000)));
             Assert.Equal("", db.Table(Accsub));
+
+            File.WriteAllText(@"C:\New_E_pharm\config\edbcon.xml", "<ZENDAZO />");
+            Assert.False(call.AccpectAndCancelDataChk("APPR", Line("APPR", 15000, "C", "30001234", "9410-1234", "2000000001", 15000)));
 
             Directory.Delete(@"C:\New_E_pharm");
             Assert.Equal("", call.GetEpharmSetupChk());
             Assert.Equal("", call.GetEpharmCodeInfo("2000000001", false));
             Assert.False(call.AccpectAndCancelDataChk("APPR", Line("APPR", 15000, "C", "30001234", "9410-1234", "2000000001", 15000)));
             Assert.Equal("", db.Table(Accsub));
+        }
+
+        [Fact]
+        public void SaveAfterASearchThatFindsNothing_InsertsTheRow()
+        {
+            Paid("2000000001", 1, 5000, 0);
+            using (var conn = new SqlConnection(db.ConnectionString))
+            {
+                conn.Open();
+                var accsub = new AccSubM(new XSQL(conn));
+                Assert.True(accsub.SelectAccSubMItem("2000000001", "1"));
+                Assert.False(accsub.SelectAccSubMItem("2000000001", "2"));
+                accsub.M_Acs_Code = "2000000001";
+                accsub.M_Acs_No = "2";
+                accsub.M_Acs_Cash = 3000;
+                Assert.True(accsub.SaveItem());
+            }
+            Assert.Equal("2000000001,1,5000,0,0;2000000001,2,3000,0,0", db.Table(Accsub));
+        }
+
+        [Fact]
+        public void Connections_KeepTheirTransactions_AndTheSharedOneOutlivesShutdown()
+        {
+            // An XSQL on a connection of its own keeps its transaction while the shared one is shut down.
+            XDBConnection.Shutdown();
+            using (var conn = new SqlConnection(db.ConnectionString))
+            {
+                conn.Open();
+                var own = new XSQL(conn);
+                own.Begin();
+                own.Execute("INSERT INTO ACCSUB (ACS_CODE, ACS_NO) VALUES ('2000000001', 1)");
+                own.Rollback();
+            }
+            Assert.Equal("", db.Table(Accsub));
+
+            // The library opens the shared connection anew; finalizing the wrappers of the old one leaves it open.
+            Assert.Equal("없음", call.GetEpharmSetupChk());
+            var shared = new XSQL();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.Equal("0", shared.ExecuteScalar("SELECT COUNT(*) FROM ACCSUB").ToString());
+
+            // Disposing an XSQL whose transaction is still begun ends it, so the next job can begin its own.
+            shared.Begin();
+            shared.Dispose();
+            Prescription("2000000001", "C1", Today, 15000);
+            Assert.True(call.AccpectAndCancelDataChk("APPR", Line("APPR", 15000, "C", "30001234", "9410-1234", "2000000001", 15000)));
+            Assert.Equal("2000000001,1,0,15000,0", db.Table(Accsub));
         }
     }
 }

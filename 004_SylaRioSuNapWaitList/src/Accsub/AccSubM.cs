@@ -884,9 +884,10 @@ namespace SylaRioSuNapWaitList.Accsub
             {
                 sb.Init();
                 // MAX with no GROUP BY always yields exactly one row. With no matching rows the
-                // value is NULL.
+                // value is NULL. UPDLOCK, HOLDLOCK keeps the code's rows locked until the caller's
+                // transaction ends, so a second payment for the code waits for this one's insert.
                 sb.Add("SELECT MAX(ACS_NO) AS ACS_NO");
-                sb.Add("  FROM EP_PHARM.DBO.ACCSUB WHTH (NOLOCK)");
+                sb.Add("  FROM EP_PHARM.DBO.ACCSUB WITH (UPDLOCK, HOLDLOCK)");
                 sb.Add(" WHERE ACS_CODE = @ACS_CODE");
 
                 // Only @ACS_CODE is bound, and the parameters are cleared first so nothing left
@@ -917,8 +918,8 @@ namespace SylaRioSuNapWaitList.Accsub
                     }
                 }
 
-                // Two callers reading the same maximum before either inserts get the same number.
-                // The insert is then the only place such a clash can surface.
+                // Outside a transaction the lock ends with this statement, and two callers reading
+                // the same maximum before either inserts get the same number.
                 return acsNo;
             }
             catch (Exception e)

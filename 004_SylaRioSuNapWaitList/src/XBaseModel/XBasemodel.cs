@@ -164,6 +164,7 @@ namespace SylaRioSuNapWaitList.XBaseModel
                     return true;
                 }
 
+                sqlMode = SQLMode.SAVE;
                 return false;
             }
             catch (Exception ex)

@@ -23,6 +23,7 @@ namespace SylaRioSuNapWaitList.XDataBase
         public XDBConnection(IDbConnection _iDbConn)
         {
             iDbConn = _iDbConn;
+            bDisposed = false;
         }
 
 
@@ -97,7 +98,7 @@ namespace SylaRioSuNapWaitList.XDataBase
         public static void Shutdown()
         {
             // The flag is static, so once it is set, the finalizer of any later instance also runs
-            // Shutdown.
+            // Shutdown, until a new connection is set and clears it.
             bDisposed = true;
             if (iDbConn != null)
             {
@@ -117,6 +118,7 @@ namespace SylaRioSuNapWaitList.XDataBase
         private void Open(string _dbServerIp, string _db_Database, string _db_UserId, string _db_PassWord, string _db_LoginTime)
         {
             iDbConn = new SqlConnection();
+            bDisposed = false;
 
             iDbConn.ConnectionString = "Data source = " + _dbServerIp + ";MultipleActiveResultSets=True;Initial Catalog=" + _db_Database + ";User ID=" + _db_UserId + ";Password=" + _db_PassWord + ";Connection Timeout=" + _db_LoginTime + ";";
             if (iDbConn.ConnectionString != "")

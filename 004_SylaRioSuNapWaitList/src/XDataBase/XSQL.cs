@@ -84,7 +84,11 @@ namespace SylaRioSuNapWaitList.XDataBase
             {
                 if (idbCommand != null)
                 {
-                    // Only the reference is dropped, and an open transaction is left as it is.
+                    // A transaction still begun is rolled back, then the transaction and the command
+                    // are released; the connection under them is left open.
+                    Rollback();
+                    if (dbTrans != null) dbTrans.Dispose();
+                    idbCommand.Dispose();
                     idbCommand = null;
                 }
 
@@ -135,9 +139,9 @@ namespace SylaRioSuNapWaitList.XDataBase
         /// </summary>
         public void Begin()
         {
-            // Begin does nothing when the shared connection is not open or a transaction is
+            // Begin does nothing when this object's connection is not open or a transaction is
             // already running, so nested calls share one transaction.
-            if (XDBConnection.IsOpened() == true)
+            if (idbCommand.Connection != null && idbCommand.Connection.State == ConnectionState.Open)
             {
                 if (beTransStart == false)
                 {
@@ -157,7 +161,7 @@ namespace SylaRioSuNapWaitList.XDataBase
             // connection is still open.
             if (dbTrans != null)
             {
-                if (XDBConnection.IsOpened() == true)
+                if (idbCommand.Connection.State == ConnectionState.Open)
                 {
                     if (beTransStart == true)
                     {
@@ -175,7 +179,7 @@ namespace SylaRioSuNapWaitList.XDataBase
         {
             if (dbTrans != null)
             {
-                if (XDBConnection.IsOpened() == true)
+                if (idbCommand.Connection.State == ConnectionState.Open)
                 {
                     if (beTransStart == true)
                     {
@@ -347,9 +351,8 @@ namespace SylaRioSuNapWaitList.XDataBase
             }
             finally
             {
-                // If an exception comes before the adapter is created, adt is null here and this
-                // line throws in place of the first error.
-                adt.Dispose();
+                // If an exception comes before the adapter is created, adt is still null here.
+                if (adt != null) adt.Dispose();
             }
 
         }
@@ -455,9 +458,10 @@ namespace SylaRioSuNapWaitList.XDataBase
                             return;//연결된 상태면 그냥 나간다
                     }
 
-                    // Reaching this line means all three tries left the connection closed; the
-                    // message holds the log of each try.
-                    throw new Exception(strBuilder.ToString());
+                    // Only when all three tries left the connection closed; the message holds the
+                    // log of each try.
+                    if (idbCommand.Connection.State == ConnectionState.Closed)
+                        throw new Exception(strBuilder.ToString());
                 }
             }
             else

@@ -87,11 +87,10 @@ namespace SylaRioSuNapWaitList.XUtil
 
             string tmpXmlFileName = string.Empty;
 
-            tmpXmlFileName = "edbcon.xml";
+            tmpXmlFileName = _xmlFileName.Substring(_xmlFileName.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
 
-            // The directory is found by removing "edbcon.xml" from the path, so this only works
-            // when the file has exactly that name.
-            DirectoryInfo dirInfo = new DirectoryInfo(_xmlFileName.Replace(tmpXmlFileName, string.Empty));
+            // The directory is the path without its last part, the file name.
+            DirectoryInfo dirInfo = new DirectoryInfo(_xmlFileName.Substring(0, _xmlFileName.Length - tmpXmlFileName.Length));
 
             /*
              * 
@@ -171,6 +170,11 @@ namespace SylaRioSuNapWaitList.XUtil
             }
             finally
             {
+                // The reader is closed on failure too; closing it twice does nothing.
+                if (this.m_xml_Reader != null)
+                {
+                    this.m_xml_Reader.Close();
+                }
                 // Clearing the locals does not affect the table already returned to the caller.
                 dt = null;
                 ds = null;
