@@ -56,6 +56,7 @@ namespace Program.Tests
         {
             using (var site = new CatSite("cat-nosale", "클라우드방식설정=Y"))
             {
+                clsCommon.bizno = CatSite.Bizno;   // the service loads it at its start
                 Assert.True(Approve(site, "", CatSite.Payment("0", "0", "5000", "C", "12345678", "P001‡20240105‡1‡C001‡5000")));
                 Assert.Equal(new object[] { "12345678" }, site.Cloud("approvals").Select(a => a["apprno"]));
                 Assert.Equal(new[] { "12345678", "P001" }, new[] { "G10", "N10" }.Select(a => CatSite.Cell(site.Sheet(CatSite.MonthFile, CatSite.DaySheet), a)));
