@@ -44,28 +44,28 @@ namespace SylaRioSuNapWaitList.Accsub
             try
             {
                 //수납리스트에서 체크된애들만 저장해줌
-                foreach(AccSub_BatchM async in M_AccSub_BatchM)
+                foreach(AccSub_BatchM batchM in M_AccSub_BatchM)
                 {
                     // Empty slots in the array are skipped, so it may be larger than the number of
                     // items.
-                    if (async == null)
+                    if (batchM == null)
                     {
                         continue;
                     }
 
-                    if(async.M_Acs_Code == string.Empty)
+                    if(batchM.M_Acs_Code == string.Empty)
                     {
                         continue;
                     }
 
-                    M_Acs_Code = async.M_Acs_Code;					//수납코드 (처방전,매출)        
-                    M_Acs_Cash = async.M_Acs_Cash;                    //수납현금         
-                    M_Acs_Cash_Receipt = async.M_Acs_Cash_Receipt;    //현금영수증
-                    M_Acs_Card = async.M_Acs_Card;                    //수납카드         
-                    M_Acs_Dc = async.M_Acs_Dc;                        //수납DC           
+                    M_Acs_Code = batchM.M_Acs_Code;					//수납코드 (처방전,매출)        
+                    M_Acs_Cash = batchM.M_Acs_Cash;                    //수납현금         
+                    M_Acs_Cash_Receipt = batchM.M_Acs_Cash_Receipt;    //현금영수증
+                    M_Acs_Card = batchM.M_Acs_Card;                    //수납카드         
+                    M_Acs_Dc = batchM.M_Acs_Dc;                        //수납DC           
                     // Payment amounts are copied for every item; card and cash-receipt details are
                     // only copied in the M_IsPrescriptAuto branch below.
-                    M_Acs_CfhcdmdAmt = async.M_Acs_CfhcDmdAmt;
+                    M_Acs_CfhcdmdAmt = batchM.M_Acs_CfhcDmdAmt;
 
                     //MaxNo를 가져옴
                     M_Acs_No = SelectAccsubMaxNo(M_Acs_Code);
@@ -73,7 +73,7 @@ namespace SylaRioSuNapWaitList.Accsub
                     /*
                      * 처방전 수납건일 경우에 포장지처방전그룹번호수정
                      */
-                    if (async.M_Acs_Code == M_Acs_PackgNo)
+                    if (batchM.M_Acs_Code == M_Acs_PackgNo)
                     {
                         // For example, code "P1" with number "3" gives "P1" padded to 13
                         // characters, then "-3". The property is changed in place, so it no longer
@@ -94,15 +94,15 @@ namespace SylaRioSuNapWaitList.Accsub
                         // are cleared so nothing carries over from the previous item.
                         if(M_Acs_Card != 0)
                         {
-                            M_Acs_CardNo = async.M_Acs_CardNo;						
-                            M_Acs_CardName = async.M_Acs_CardName;						
-                            M_Acs_Card_AgreeNo = async.M_Acs_Card_AgreeNo;				
-                            M_Acs_Card_AgreeDate = async.M_Acs_Card_AgreeDate;				
-                            M_Acs_Month = async.M_Acs_Card_Month;					
-                            M_Acs_Term_Id = async.M_Acs_Card_Term_Id	;					
-                            M_Acs_InType = async.M_Acs_Card_InType;					
-                            M_Acs_ExpMonth = async.M_Acs_ExpMonth;					
-                            M_Acs_ExpYear = async.M_Acs_ExpYear;
+                            M_Acs_CardNo = batchM.M_Acs_CardNo;						
+                            M_Acs_CardName = batchM.M_Acs_CardName;						
+                            M_Acs_Card_AgreeNo = batchM.M_Acs_Card_AgreeNo;				
+                            M_Acs_Card_AgreeDate = batchM.M_Acs_Card_AgreeDate;				
+                            M_Acs_Month = batchM.M_Acs_Card_Month;					
+                            M_Acs_Term_Id = batchM.M_Acs_Card_Term_Id	;					
+                            M_Acs_InType = batchM.M_Acs_Card_InType;					
+                            M_Acs_ExpMonth = batchM.M_Acs_ExpMonth;					
+                            M_Acs_ExpYear = batchM.M_Acs_ExpYear;
                         }
                         else
                         {
@@ -120,14 +120,14 @@ namespace SylaRioSuNapWaitList.Accsub
                         // with zero cash the receipt amount is set back to 0.
                         if(M_Acs_Cash != 0)
                         {
-                            M_Acs_CashNo = async.M_Acs_CashNo;
-                            M_Acs_Cash_Receipt = async.M_Acs_Cash_Receipt;
-                            M_Acs_Cash_AgreeDate = async.M_Acs_Cash_AgreeDate;
-                            M_Acs_Cash_AgreeNo = async.M_Acs_Cash_AgreeNo;
-                            M_Acs_CashReceipt_Type  = async.M_Acs_Cash_ReceipType;
+                            M_Acs_CashNo = batchM.M_Acs_CashNo;
+                            M_Acs_Cash_Receipt = batchM.M_Acs_Cash_Receipt;
+                            M_Acs_Cash_AgreeDate = batchM.M_Acs_Cash_AgreeDate;
+                            M_Acs_Cash_AgreeNo = batchM.M_Acs_Cash_AgreeNo;
+                            M_Acs_CashReceipt_Type  = batchM.M_Acs_Cash_ReceipType;
                             // The cash entry type overwrites the card entry type, so when both
                             // amounts are set, the cash type is the one saved.
-                            M_Acs_InType = async.M_Acs_Cash_InType;
+                            M_Acs_InType = batchM.M_Acs_Cash_InType;
                         }
                         else
                         {
