@@ -137,11 +137,11 @@ namespace EvbeZo
             Process[] processList = Process.GetProcessesByName("Bradalio_CatSvr");
             if (processList.Length != 0)
             {
-                Process youtubecommand;
-                youtubecommand = System.Diagnostics.Process.Start(m_strPath + "Bradalio_CatSvr.exe", "-stop");
+                Process procSvrStop;
+                procSvrStop = System.Diagnostics.Process.Start(m_strPath + "Bradalio_CatSvr.exe", "-stop");
                 try
                 {
-                    youtubecommand.WaitForInputIdle();
+                    procSvrStop.WaitForInputIdle();
                 }
                 catch { }
              }
