@@ -268,12 +268,12 @@ namespace EvbeZo
             FileInfo fiPatch = new FileInfo(m_strPath + "Bradalio_PatchFiles.exe");
             fiPatch.Delete();
 
-            StringBuilder tborderRect = new StringBuilder(512);
+            StringBuilder sbPatchVer = new StringBuilder(512);
             // The version is read from the INI file the patch leaves behind, into a buffer of up
             // to 512 characters, and the file is then deleted.
-            GetPrivateProfileString("게이트웨이", "버전", "", tborderRect, 512, m_strPath + "Bradalio_PatchVersion.ini");
+            GetPrivateProfileString("게이트웨이", "버전", "", sbPatchVer, 512, m_strPath + "Bradalio_PatchVersion.ini");
 
-            string strPatchVer = tborderRect.ToString().Trim();
+            string strPatchVer = sbPatchVer.ToString().Trim();
             FileInfo fiPatchVer = new FileInfo(m_strPath + "Bradalio_PatchVersion.ini");
             fiPatchVer.Delete();
 
