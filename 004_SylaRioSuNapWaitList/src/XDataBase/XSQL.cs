@@ -20,7 +20,7 @@ namespace SylaRioSuNapWaitList.XDataBase
         private bool isDisposed = false;
         private bool beTransStart = false;
 
-        public bool M_BeTasnStart
+        public bool M_BeTransStart
         {
             get { return beTransStart; }
         }
