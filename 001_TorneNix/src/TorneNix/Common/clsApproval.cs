@@ -28,7 +28,7 @@ namespace TorneNix.Common
             {
 
                 int nRetryCnt = 0;
-                bool bFalg = false;
+                bool bFlag = false;
                 bool bReTryFlag = true;
 
                 // Encoding.Default is the machine's ANSI code page, so the terminal file has to be
@@ -235,11 +235,11 @@ namespace TorneNix.Common
                 if (bPresState == true)
                 {
                     // Retry loop. Each pass opens a new transaction. A failure rolls back, and
-                    // sets bReTryFlag and bFalg only while nRetryCnt is 0. A second failure
+                    // sets bReTryFlag and bFlag only while nRetryCnt is 0. A second failure
                     // returns false, so there are at most two attempts.
                     while (bReTryFlag)
                     {
-                        bFalg = false;
+                        bFlag = false;
                         bReTryFlag = false;
 
                         // This path runs when the file has over-the-counter items. Prescription
@@ -284,15 +284,15 @@ namespace TorneNix.Common
                                     else
                                     {
                                         bReTryFlag = true;
-                                        bFalg = true;
+                                        bFlag = true;
                                         nRetryCnt++;
                                     }
                                     continue;
                                 }
 
-                                // bFalg is reset at the top of each pass, so it is never true at
+                                // bFlag is reset at the top of each pass, so it is never true at
                                 // this point.
-                                if (bFalg == true)
+                                if (bFlag == true)
                                 {
                                     sqlTransactionDb.rollback_Tran();
                                     log_Write(0, "Sub 전표 저장 중 오류 실패로 rollback_Tran()\r\n");
@@ -352,10 +352,10 @@ namespace TorneNix.Common
                                         else
                                         {
                                             bReTryFlag = true;
-                                            bFalg = true;
+                                            bFlag = true;
                                             nRetryCnt++;
                                         }
-                                        // break only leaves the product loop. The bFalg check
+                                        // break only leaves the product loop. The bFlag check
                                         // after the loop then does the rollback and starts the
                                         // retry.
                                         break;
@@ -379,7 +379,7 @@ namespace TorneNix.Common
                                         else
                                         {
                                             bReTryFlag = true;
-                                            bFalg = true;
+                                            bFlag = true;
                                             nRetryCnt++;
                                         }
                                         break;
@@ -391,7 +391,7 @@ namespace TorneNix.Common
                                     }
                                 }
 
-                                if (bFalg == true)
+                                if (bFlag == true)
                                 {
                                     sqlTransactionDb.rollback_Tran();
                                     log_Write(0, "오류로 인한 rollback_Tran()\r\n");
@@ -424,7 +424,7 @@ namespace TorneNix.Common
                                         else
                                         {
                                             bReTryFlag = true;
-                                            bFalg = true;
+                                            bFlag = true;
                                             nRetryCnt++;
                                         }
                                         continue;
@@ -463,7 +463,7 @@ namespace TorneNix.Common
                                             else
                                             {
                                                 bReTryFlag = true;
-                                                bFalg = true;
+                                                bFlag = true;
                                                 nRetryCnt++;
                                             }
                                             break;
@@ -474,7 +474,7 @@ namespace TorneNix.Common
                                         }
                                     }
 
-                                    if (bFalg)
+                                    if (bFlag)
                                     {
                                         sqlTransactionDb.rollback_Tran();
                                         log_Write(0, "오류로 인한 rollback_Tran()\r\n");
@@ -519,7 +519,7 @@ namespace TorneNix.Common
                                         else
                                         {
                                             bReTryFlag = true;
-                                            bFalg = true;
+                                            bFlag = true;
                                             nRetryCnt++;
                                         }
                                         continue;
@@ -529,7 +529,7 @@ namespace TorneNix.Common
                                     log_Write(0, "처방전 연동 결제 작업을 완료 하였습니다.");
                                 }
 
-                                if (bFalg)
+                                if (bFlag)
                                 {
                                     sqlTransactionDb.rollback_Tran();
                                     log_Write(0, "오류로 인한 rollback_Tran()\r\n");
@@ -552,13 +552,13 @@ namespace TorneNix.Common
                                     else
                                     {
                                         bReTryFlag = true;
-                                        bFalg = true;
+                                        bFlag = true;
                                         nRetryCnt++;
                                     }
                                     continue;
                                 }
 
-                                if (bFalg)
+                                if (bFlag)
                                 {
                                     sqlTransactionDb.rollback_Tran();
                                     log_Write(0, "오류로 인한 rollback_Tran()\r\n");
@@ -583,13 +583,13 @@ namespace TorneNix.Common
                                 else
                                 {
                                     bReTryFlag = true;
-                                    bFalg = true;
+                                    bFlag = true;
                                     nRetryCnt++;
                                 }
                                 continue;
                             }
 
-                            if (bFalg)
+                            if (bFlag)
                             {
                                 sqlTransactionDb.rollback_Tran();
                                 log_Write(0, "오류로 인한 rollback_Tran()\r\n");
@@ -641,7 +641,7 @@ namespace TorneNix.Common
                                         else
                                         {
                                             bReTryFlag = true;
-                                            bFalg = true;
+                                            bFlag = true;
                                             nRetryCnt++;
                                         }
                                         break;
@@ -651,7 +651,7 @@ namespace TorneNix.Common
                                     strSeq = "2";
                                 }
 
-                                if (bFalg)
+                                if (bFlag)
                                 {
                                     sqlTransactionDb.rollback_Tran();
                                     log_Write(0, "오류로 인한 rollback_Tran()\r\n");
