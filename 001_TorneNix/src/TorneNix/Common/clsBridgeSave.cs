@@ -70,21 +70,21 @@ namespace TorneNix.Common
                     string fmy_unit = "";
                     string fin_unit = "";
                     string fqt_onhand = "";
-                    string sql = "";
+                    string fstdcode = "";
 
                     // 상품코드 비교
                     if (dt.Rows[i]["DRUGCODE"].ToString().CompareTo(fdrug_code) == 0)
                     {
-                        sql = dt.Rows[i]["CD_CD_BARCODE"].ToString();
+                        fstdcode = dt.Rows[i]["CD_CD_BARCODE"].ToString();
                         // 바코드 앞쪽의 '0'을 제거
                         // 20 자리수 이상의 바코드 문제점을 개선
-                        if (sql.Length > 20)
+                        if (fstdcode.Length > 20)
                         {
                             // Counts the leading '0' characters so they can be cut off. For a
                             // 24-character value beginning with eight zeros, 16 characters remain,
                             // and GetBarcode can then shorten that to 13.
                             int zerocnt = 0;
-                            char[] chChars = sql.ToCharArray();
+                            char[] chChars = fstdcode.ToCharArray();
                             foreach (char chChar in chChars)
                             {
                                 if (chChar.CompareTo('0') != 0)
@@ -92,8 +92,7 @@ namespace TorneNix.Common
 
                                 zerocnt++;
                             }
-                            string stionm = sql.Substring(zerocnt, sql.Length - zerocnt);
-                            sql = stionm;
+                            fstdcode = fstdcode.Substring(zerocnt, fstdcode.Length - zerocnt);
                         }
 
                         fbarcode = dt.Rows[i]["BARCODE"].ToString();
@@ -111,13 +110,13 @@ namespace TorneNix.Common
                         // A new DRUGCODE starts a group. Later rows with the same code go through
                         // the branch above, and each row is still sent on its own.
                         fdrug_code = dt.Rows[i]["DRUGCODE"].ToString();
-                        sql = dt.Rows[i]["CD_CD_BARCODE"].ToString();
+                        fstdcode = dt.Rows[i]["CD_CD_BARCODE"].ToString();
 
                         // 바코드 앞쪽의 '0'을 제거
-                        if (sql.Length > 20)
+                        if (fstdcode.Length > 20)
                         {
                             int zerocnt = 0;
-                            char[] chChars = sql.ToCharArray();
+                            char[] chChars = fstdcode.ToCharArray();
                             foreach (char chChar in chChars)
                             {
                                 if (chChar.CompareTo('0') != 0)
@@ -125,8 +124,7 @@ namespace TorneNix.Common
 
                                 zerocnt++;
                             }
-                            string stionm = sql.Substring(zerocnt, sql.Length - zerocnt);
-                            sql = stionm;
+                            fstdcode = fstdcode.Substring(zerocnt, fstdcode.Length - zerocnt);
                         }
 
                         fbarcode = dt.Rows[i]["BARCODE"].ToString();
@@ -140,7 +138,7 @@ namespace TorneNix.Common
 
                     }
 
-                    string data = GetBarcode(sql);
+                    string data = GetBarcode(fstdcode);
 
                     // The BARCODE column takes priority. The value derived from CD_CD_BARCODE is
                     // used only when that column is blank after trimming.
@@ -179,7 +177,7 @@ namespace TorneNix.Common
 
                     // The first failed send stops the loop, so later rows are not sent in this
                     // run. The method still returns true.
-                    if (clsCloud.URL_Update_Send(bizno, Barcode, sql, fgoodsname, fsplname, count.ToString(), fin_unit, fmy_unit, fqt_onhand) == false)
+                    if (clsCloud.URL_Update_Send(bizno, Barcode, fstdcode, fgoodsname, fsplname, count.ToString(), fin_unit, fmy_unit, fqt_onhand) == false)
                         break;
                 }
 
