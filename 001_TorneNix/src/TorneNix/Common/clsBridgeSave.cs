@@ -190,23 +190,23 @@ namespace TorneNix.Common
 
         private static void log_Write(int presDiv, string message)
         {
-            string strLogPord = "";
+            string strLogType = "";
             string logpath = "C:\\Sylario\\log\\";
 
             if (presDiv == 0)
             {
-                strLogPord = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now) + " [PM2000 승인] ";
+                strLogType = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now) + " [PM2000 승인] ";
             }
             else if (presDiv == 1)
             {
-                strLogPord = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now) + " [PM2000 취소] ";
+                strLogType = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now) + " [PM2000 취소] ";
             }
 
             // One file per calendar day, with the time on a 24-hour clock.
             string logfile = string.Format("{0:yyyyMMdd}", DateTime.Now) + ".txt";
 
             // The log directory must already exist, because AppendAllText creates only the file.
-            File.AppendAllText(logpath + logfile, strLogPord + message + "\r\n");
+            File.AppendAllText(logpath + logfile, strLogType + message + "\r\n");
         }
 
 
