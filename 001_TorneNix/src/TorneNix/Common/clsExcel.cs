@@ -977,11 +977,11 @@ namespace TorneNix.Common
 
             List<string> list2 = new List<string>() { "바코드 번호", "상 품 명", "제 약 사", "단위 수량", "단     위", "판 매 가", "사 입 가", "재     고" };
 
-            int row2 = 1;
+            int nCol = 1;
             foreach (string txt2 in list2)
             {
-                _ws.Cells[1, row2] = txt2;
-                row2++;
+                _ws.Cells[1, nCol] = txt2;
+                nCol++;
             }
 
             //상단 셀틀 고정
@@ -1048,15 +1048,15 @@ namespace TorneNix.Common
 
             
 
-            int row1 = 1;
+            int nCol = 1;
             List<string> list1 = new List<string>() { "구분", "E T C", "O T C", "총 금액", "건수" };
 
             List<string> list2 = new List<string>() { "NO.1", "승인일시", "판매자", "결제구분", "매입사", "카드/식별번호", "승인번호", "조제금액", "일반금액", "부가세", "총금액", "구분", "고객", "처방전번호", "바코드", "물품명", "개수", "단가", "판매금액", "NO.2", "취소날짜", "취소자" };
 
             foreach (string txt in list1)
             {
-                _ws.Cells[4, row1] = txt;
-                row1++;
+                _ws.Cells[4, nCol] = txt;
+                nCol++;
             }
 
 
@@ -1065,11 +1065,11 @@ namespace TorneNix.Common
             _ws.Cells[6, 1] = "취소 금액";
             _ws.Cells[7, 1] = "총 금액";
 
-            row1 = 1;
+            nCol = 1;
             foreach (string txt2 in list2)
             {
-                _ws.Cells[9, row1] = txt2;
-                row1++;
+                _ws.Cells[9, nCol] = txt2;
+                nCol++;
             }
 
 
