@@ -58,18 +58,18 @@ namespace TorneNix.Common
 
             excelFilePath = excelpath + "\\" + newFileName;
 
-            bool MyFile = System.IO.File.Exists(excelFilePath);
+            bool bFileExists = System.IO.File.Exists(excelFilePath);
 
             // When Master.xls already exists, the export goes to a dated backup name, so the
             // master itself is never overwritten. A backup from the same day already existing
-            // makes MyFile true, and in that case nothing is saved.
+            // makes bFileExists true, and in that case nothing is saved.
             if (System.IO.File.Exists(excelFilePath))
             {
                 log_Write(0, "오늘 날짜로 인한 백업");
                 DateTime dt2 = System.DateTime.Now;
                 newFileName = "MasterBackup" + dt2.ToString("yyyy") + "-" + dt2.ToString("MM") + "-" + dt2.ToString("dd") + ".xls";
                 excelFilePath = excelpath + "\\" + newFileName;
-                MyFile = System.IO.File.Exists(excelFilePath);
+                bFileExists = System.IO.File.Exists(excelFilePath);
             }
 
 
@@ -135,7 +135,7 @@ namespace TorneNix.Common
 
                 _excel.DisplayAlerts = false;
 
-                if (!MyFile)
+                if (!bFileExists)
                 {
                     log_Write(0, excelFilePath);
                     _wb.SaveAs(excelFilePath, Excel.XlFileFormat.xlWorkbookNormal, null, null, null, null, Excel.XlSaveAsAccessMode.xlNoChange, null, null, null, null, null);
@@ -225,14 +225,14 @@ namespace TorneNix.Common
 
             excelFilePath = excelpath + "\\" + newFileName;
 
-            bool MyFile = System.IO.File.Exists(excelFilePath);
+            bool bFileExists = System.IO.File.Exists(excelFilePath);
 
             log_Write(0, excelFilePath);
             try
             {
 
                 _excel = new Excel.Application();
-                if (!MyFile)
+                if (!bFileExists)
                 {
                     log_Write(0, "엑셀 파일 생성");
                     _wb = _excel.Workbooks.Add(Missing.Value);
@@ -581,7 +581,7 @@ namespace TorneNix.Common
 
                 // An existing file was opened from excelFilePath, so Close(true) below saves it
                 // there. Only a new workbook needs SaveAs to give it its path.
-                if (!MyFile)
+                if (!bFileExists)
                 {
                     log_Write(0, excelFilePath);
                     _wb.SaveAs(excelFilePath, Excel.XlFileFormat.xlWorkbookNormal, null, null, null, null, Excel.XlSaveAsAccessMode.xlNoChange, null, null, null, null, null);
@@ -666,7 +666,7 @@ namespace TorneNix.Common
             string sSheetDayName = apprdt.Substring(4, 2) + "월" + apprdt.Substring(6, 2) + "일";
             excelFilePath = excelpath + "\\" + newFileName;
 
-            bool MyFile = System.IO.File.Exists(excelFilePath);
+            bool bFileExists = System.IO.File.Exists(excelFilePath);
 
 
 
@@ -678,7 +678,7 @@ namespace TorneNix.Common
 
 
 
-                if (!MyFile)
+                if (!bFileExists)
                 {
 
                     log_Write(0, "엑셀 파일 생성 시작");
@@ -933,7 +933,7 @@ namespace TorneNix.Common
 
                 _excel.DisplayAlerts = false;
 
-                if (!MyFile)
+                if (!bFileExists)
                 {
                     log_Write(0, excelFilePath);
                     _wb.SaveAs(excelFilePath, Excel.XlFileFormat.xlWorkbookNormal, null, null, null, null, Excel.XlSaveAsAccessMode.xlNoChange, null, null, null, null, null);
