@@ -66,7 +66,7 @@ namespace TorneNix.Common
                     log_Write(0, "nSaledateCnt : " + nSaledateCnt.ToString());
                     // Field 5 is the product count. saledata_Set reads that many 5-field groups
                     // starting at index 6, so a count larger than the fields present throws.
-                    nSaledateCnt = int.Parse(saledata[5].ToString());
+                    nSaledateCnt = int.Parse(saledata[5]);
                 }
                 log_Write(0, "판매 내역");
                 if (saledata.Length > 1) {
@@ -335,7 +335,7 @@ namespace TorneNix.Common
                                     if (cls_Data_Product.barcode == "")
                                     {
                                         sBarCode = cls_Data_Product.barcode;
-                                        log_Write(0, "바코드" + cls_Data_Product.barcode.ToString().Trim() + "가 규격에 맞지 않습니다.");
+                                        log_Write(0, "바코드" + cls_Data_Product.barcode.Trim() + "가 규격에 맞지 않습니다.");
                                     }
                                     sRetDiv = sqlTransactionDb.Isalesub_Create(strSaleNo, strSunabDat, saledatastrt.customer, cls_Data_Product.saleamt, cls_Data_Product.qty
                                         , (nCnt + 1).ToString(), cls_Data_Product.barcode, sBarCode, out strPrice);
@@ -993,19 +993,19 @@ namespace TorneNix.Common
             else if (nNumber == 14 && strOriginal.Substring(1, 3).CompareTo("880") == 0)
             {
                 log_Write(0, "nNumber == 14");
-                log_Write(0, "Barcode : " + strOriginal.Substring(1, 13).ToString() + "/strOriginal : " + strOriginal);
+                log_Write(0, "Barcode : " + strOriginal.Substring(1, 13) + "/strOriginal : " + strOriginal);
                 strBarcode = strOriginal.Substring(1, 13);
             }
             else if (nNumber == 15 && strOriginal.Substring(2, 3).CompareTo("880") == 0)
             {
                 log_Write(0, "nNumber == 15");
-                log_Write(0, "Barcode : " + strOriginal.Substring(2, 13).ToString() + "/strOriginal : " + strOriginal);
+                log_Write(0, "Barcode : " + strOriginal.Substring(2, 13) + "/strOriginal : " + strOriginal);
                 strBarcode = strOriginal.Substring(2, 13);
             }
             else if (nNumber == 16 && strOriginal.Substring(3, 3).CompareTo("880") == 0)
             {
                 log_Write(0, "nNumber == 16");
-                log_Write(0, "Barcode : " + strOriginal.Substring(3, 13).ToString() + "/strOriginal : " + strOriginal);
+                log_Write(0, "Barcode : " + strOriginal.Substring(3, 13) + "/strOriginal : " + strOriginal);
                 strBarcode = strOriginal.Substring(3, 13);
             }
             else if (nNumber > 17 && strOriginal.Substring(16, 2).CompareTo("17") == 0 && strOriginal.Substring(0, 2).CompareTo("01") == 0)
@@ -1013,7 +1013,7 @@ namespace TorneNix.Common
                 log_Write(0, "nNumber == 17");
                 //바코드 2차원 타입이 01885322000854 170801300253440100109주의20 인 이런형태는 0이 하나 앞에 붙어있으니<-- 이아이도 if에 있으면 0에서 에러발생 
                 // 이때 고객 코드로 100109주의17 이 되는경우도 아직 있으니 체크하지 말기 
-                log_Write(0, "Barcode : " + strOriginal.Substring(3, 13).ToString() + "/strOriginal : " + strOriginal);
+                log_Write(0, "Barcode : " + strOriginal.Substring(3, 13) + "/strOriginal : " + strOriginal);
                 strBarcode = strOriginal.Substring(3, 13);
             }
             else  //nNumber >= 17 인형테의 특이한 바코드 경우 0723용

@@ -151,11 +151,11 @@ namespace TorneNix.Common
 
                     int count = 0;
 
-                    if (fpack.ToString() != null)
+                    if (fpack != null)
                     {
                         // An empty IM_QT_SALE_DEBIT counts as 0 and a decimal one as its whole part.
                         double dCount = 0;
-                        double.TryParse(fqt_onhand.ToString(), out dCount);
+                        double.TryParse(fqt_onhand, out dCount);
                         count = (int)dCount;
 
                         if (count >= 0)
@@ -246,7 +246,7 @@ namespace TorneNix.Common
             else if (nNumber == 14 && strOriginal.Substring(1, 3).CompareTo("880") == 0)
             {
                 log_Write(0, "nNumber == 14");
-                log_Write(0, "Barcode : " + strOriginal.Substring(1, 13).ToString() + "/strOriginal : " + strOriginal);
+                log_Write(0, "Barcode : " + strOriginal.Substring(1, 13) + "/strOriginal : " + strOriginal);
                 // A 14-character value with 880 at index 1 drops its first character. For example,
                 // "0880…" of 14 characters gives the 13 characters from index 1.
                 strReturn = strOriginal.Substring(1, 13);
@@ -254,7 +254,7 @@ namespace TorneNix.Common
             else if (nNumber == 15 && strOriginal.Substring(2, 3).CompareTo("880") == 0)
             {
                 log_Write(0, "nNumber == 15");
-                log_Write(0, "Barcode : " + strOriginal.Substring(2, 13).ToString() + "/strOriginal : " + strOriginal);
+                log_Write(0, "Barcode : " + strOriginal.Substring(2, 13) + "/strOriginal : " + strOriginal);
                 // For 15 characters two leading characters are dropped, and for 16 characters
                 // three are, so the result is always 13 characters starting with 880.
                 strReturn = strOriginal.Substring(2, 13);
@@ -262,14 +262,14 @@ namespace TorneNix.Common
             else if (nNumber == 16 && strOriginal.Substring(3, 3).CompareTo("880") == 0)
             {
                 log_Write(0, "nNumber == 16");
-                log_Write(0, "Barcode : " + strOriginal.Substring(3, 13).ToString() + "/strOriginal : " + strOriginal);
+                log_Write(0, "Barcode : " + strOriginal.Substring(3, 13) + "/strOriginal : " + strOriginal);
                 strReturn = strOriginal.Substring(3, 13);
             }
             else if (nNumber > 17 && strOriginal.Substring(16, 2).CompareTo("17") == 0 &&
                 strOriginal.Substring(0, 2).CompareTo("01") == 0)
             {
                 log_Write(0, "nNumber == 17");
-                log_Write(0, "Barcode : " + strOriginal.Substring(3, 13).ToString() + "/strOriginal : " + strOriginal);
+                log_Write(0, "Barcode : " + strOriginal.Substring(3, 13) + "/strOriginal : " + strOriginal);
                 // Only for values longer than 17 characters that start with "01" and have "17" at
                 // index 16. The 13 characters from index 3 are taken.
                 strReturn = strOriginal.Substring(3, 13);

@@ -444,7 +444,7 @@ namespace TorneNix.Common
                         string strItem = transaction1.Iplunm_Load(product.barcode);
                         // The line total is price × qty as int. Both must be whole numbers, and a
                         // product greater than int.MaxValue throws an OverflowException.
-                        int itemTotal = int.Parse(product.price.ToString()) * int.Parse(product.qty.ToString());
+                        int itemTotal = int.Parse(product.price) * int.Parse(product.qty);
 
                         if (i == 0)
                         {
@@ -494,7 +494,7 @@ namespace TorneNix.Common
 
                         log_Write(0, "바코드 : " + product.barcode);
                         string strItem = transaction1.Iplunm_Load(product.barcode);
-                        int itemTotal = int.Parse(product.price.ToString()) * int.Parse(product.qty.ToString());
+                        int itemTotal = int.Parse(product.price) * int.Parse(product.qty);
 
 
                         if (i == 0)
@@ -887,9 +887,9 @@ namespace TorneNix.Common
                 // Cancellation amounts are stored as text with a "-" prefix. The column sums in
                 // row 7 then count them as negatives, but only if Excel turns the text back into
                 // numbers.
-                _ws.Cells[nRow, 8] = "-" + clssunabdata.etcamt.ToString();
-                _ws.Cells[nRow, 9] = "-" + clssunabdata.otcamt.ToString();
-                _ws.Cells[nRow, 10] = "-" + clssunabdata.vatamt.ToString();
+                _ws.Cells[nRow, 8] = "-" + clssunabdata.etcamt;
+                _ws.Cells[nRow, 9] = "-" + clssunabdata.otcamt;
+                _ws.Cells[nRow, 10] = "-" + clssunabdata.vatamt;
 
                 int etcamt = int.Parse(clssunabdata.etcamt);
                 int otcamt = int.Parse(clssunabdata.otcamt);
@@ -919,8 +919,8 @@ namespace TorneNix.Common
 
 
                 log_Write(0, "단말기 or excel에서 얻은 데이터와 합산");
-                total_etc -= int.Parse(clssunabdata.etcamt.ToString());
-                total_ot -= int.Parse(clssunabdata.otcamt.ToString());
+                total_etc -= int.Parse(clssunabdata.etcamt);
+                total_ot -= int.Parse(clssunabdata.otcamt);
                 total += 1;
 
 
