@@ -894,9 +894,9 @@ namespace TorneNix.Common
                 int etcamt = int.Parse(clssunabdata.etcamt);
                 int otcamt = int.Parse(clssunabdata.otcamt);
                 int vatamt = int.Parse(clssunabdata.vatamt);
-                int otcountam = etcamt + otcamt + vatamt;
+                int totamt = etcamt + otcamt + vatamt;
 
-                _ws.Cells[nRow, 11] = "-" + otcountam.ToString(); //TotMoney
+                _ws.Cells[nRow, 11] = "-" + totamt.ToString(); //TotMoney
                 log_Write(0, "일일 총 금액 저장을 완료 했습니다.");
 
 
