@@ -8,16 +8,16 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
     {
         public void SetKeepAlive()
         {
-            int size = System.Runtime.InteropServices.Marshal.SizeOf((object)uint.MinValue);
+            int size = System.Runtime.InteropServices.Marshal.SizeOf(uint.MinValue);
             // Three uint fields: enabled, idle time and interval, in that order, as the keep-alive
             // option expects.
             byte[] inOptionValues = new byte[size * 3];
             // The first field is 1, which turns keep-alive on. The next two ask for probes after
             // 5000 ms idle and then every 5000 ms.
-            Buffer.BlockCopy((Array)BitConverter.GetBytes(uint.MinValue + 1U), 0, (Array)inOptionValues, 0, size);
-            Buffer.BlockCopy((Array)BitConverter.GetBytes(5000U), 0, (Array)inOptionValues, size, size);
-            Buffer.BlockCopy((Array)BitConverter.GetBytes(5000U), 0, (Array)inOptionValues, size * 2, size);
-            Client.IOControl(IOControlCode.KeepAliveValues, inOptionValues, (byte[])null);
+            Buffer.BlockCopy(BitConverter.GetBytes(1U), 0, inOptionValues, 0, size);
+            Buffer.BlockCopy(BitConverter.GetBytes(5000U), 0, inOptionValues, size, size);
+            Buffer.BlockCopy(BitConverter.GetBytes(5000U), 0, inOptionValues, size * 2, size);
+            Client.IOControl(IOControlCode.KeepAliveValues, inOptionValues, null);
         }
     }
 }
