@@ -32,7 +32,7 @@ namespace Solvinex.Insurance.Pharmacy
         public static int CSM_AUTO_PORT => int.Parse(Environment.GetEnvironmentVariable("CSM_AUTO_PORT") ?? AUTO_CSM_SERVER_PORT.ToString());
 
         public const char END_CHAR = '껶';
-        public const char SEPARATOR = (char)0x7C;
+        public const char SEPARATOR = '|';
         public const string IS_ALIVE = "ISALIVE";
         public const int ValidItemCount = 3;       // [0]: gw index/[1]: xml.Length/[2]: xml(encrypted)
         public const int BUFFER_SIZE = 4096;

@@ -20,7 +20,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
     [Guid("09CC326E-78B0-4587-9FFC-7BBA7F10444D")]
     public class CsmClient : ICsmClient, IDisposable
     {
-        private const char Etx = '껶';
+        private const char Etx = Constants.END_CHAR;
 
         private string _pharmacyCode;
 
@@ -39,7 +39,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
         /// The sentinel "empty-value" means no reply has arrived yet. SendResult replaces it and
         /// GetEvnotecResult resets it after each read.
         /// </summary>
-        private string _evnotecResult = "empty-value";
+        private string _evnotecResult = Constants.EVNOTEC_RESULT_DEFAULT_VALUE;
         private readonly object _evnotecResultLock = new object();
 
         /// <summary>
@@ -124,16 +124,16 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
                     while (count++ <= timeoutSecond)
                     {
                         Monitor.Wait(_evnotecResultLock, 500);
-                        if (_evnotecResult != "empty-value") break;
+                        if (_evnotecResult != Constants.EVNOTEC_RESULT_DEFAULT_VALUE) break;
                     }
                     Log.Write("크레소티 결과 폴링 끝", nameof(CsmClient), nameof(GetEvnotecResult));
                     Log.Write($"크레소티 결과 문자열(encrypted): {_evnotecResult.ToEncryptedBase64Url()}", nameof(CsmClient), nameof(GetEvnotecResult));
 
                     if (_evnotecResult.IsNullOrWhitespace())
                         throw new Exception("Evnotec result is null or empty string.");
-                    if (_evnotecResult == "empty-value")
+                    if (_evnotecResult == Constants.EVNOTEC_RESULT_DEFAULT_VALUE)
                         throw new Exception("No result received from the Evnotec.");
-                    if (_evnotecResult == "not-found")
+                    if (_evnotecResult == Constants.EVNOTEC_NOT_FOUND_VALUE)
                         throw new Exception("해당 환자 정보로 조회되는 조제 정보가 없습니다.");
 
                     return _evnotecResult;
@@ -142,7 +142,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
                 {
                     // Reset on every path, including the throws, so a stale reply is never
                     // returned for the next request.
-                    _evnotecResult = "empty-value"; // 무조건 초기화.
+                    _evnotecResult = Constants.EVNOTEC_RESULT_DEFAULT_VALUE; // 무조건 초기화.
                 }
             }
         }
@@ -151,8 +151,8 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
         {
             // Synchronous SendMessage: the pharmacy program is expected to handle it and push its
             // JSON back through SendResult.
-            SendMessage(1000, $"{date:yyyyMMdd}|{rrn}");
-            Log.Write($@"SendMessage({1000}, ""{date:yyyyMMdd}|{rrn?.FrontNumber}"")",
+            SendMessage(Constants.DWDATA_AUTO_CLAIM_REQUEST, $"{date:yyyyMMdd}|{rrn}");
+            Log.Write($@"SendMessage({Constants.DWDATA_AUTO_CLAIM_REQUEST}, ""{date:yyyyMMdd}|{rrn?.FrontNumber}"")",
                 nameof(CsmClient), nameof(GetEvnotecClaimInfo));
 
             ZendazoPrescriptionInfo[] zendazoPrescriptions = CommonUtility.DeserializeJson<ZendazoPrescriptionInfo[]>(GetEvnotecResult());
@@ -246,8 +246,8 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
                                     {
                                         switch (requestTelegram.Type)
                                         {
-                                            case "HA2":
-                                            case "PA1":
+                                            case Constants.AUTO_CLAIM_ID:
+                                            case Constants.WEB_CLAIM_ID:
                                                     Rrn rrn = requestTelegram.PaymentInfo.PatientRrn;
                                                     DateTime date = requestTelegram.PaymentInfo.Date;
                                                     Log.Write(string.Format(@"{0}: '{1}', {2}: '{3:yyyyMMdd}'",
@@ -261,7 +261,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
 
                                                 switch (requestTelegram.Type)
                                                 {
-                                                    case "HA2": // 결제 완료.
+                                                    case Constants.AUTO_CLAIM_ID: // 결제 완료.
                                                         Log.Write($@"requestTelegram.DecryptedContent(encrypted): '{(requestTelegram.DecryptedContent?.ToString()).ToEncryptedBase64Url()}'", nameof(CsmClient));
                                                         string messageId = requestTelegram.DecryptedContent.MessageId;
 
@@ -275,7 +275,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
                                                         // Any sender containing "dr_", in any letter case,
                                                         // is tagged "dr". Every other sender is tagged
                                                         // "crea".
-                                                        string comp = requestTelegram.DecryptedContent.Sender.ToLower().Contains("dr_") ? "dr" : "crea";
+                                                        string comp = requestTelegram.DecryptedContent.Sender.ToLower().Contains("dr_") ? "dr" : Constants.AUTO_COMP;
                                                         Log.Write($"comp: '{comp}'", nameof(CsmClient));
 
                                                         string key = _pharmacyClient.ClaimAuto(rrn, claimInfo, _pharmacyCode, comp, messageId);
@@ -285,11 +285,11 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
                                                         // several.
                                                         string prescriptionNumber = claimInfo.Prescriptions[0].PrescriptionNumber;
 
-                                                        SendMessage(2000, $"{date:yyyyMMdd}|{patientName}|{rrn}|{prescriptionNumber}|{key}");
+                                                        SendMessage(Constants.DWDATA_AUTO_CLAIM_RESPONSE, $"{date:yyyyMMdd}|{patientName}|{rrn}|{prescriptionNumber}|{key}");
                                                         Log.Write("auto claim completed successfully", nameof(CsmClient));
                                                         break;
 
-                                                    case "PA1": // 실손청구-토탈.
+                                                    case Constants.WEB_CLAIM_ID: // 실손청구-토탈.
                                                         List<string> prices = new List<string>();
                                                         foreach (var prescription in claimInfo.Prescriptions)
                                                         {
@@ -309,17 +309,17 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
                                                 }
                                                 break;
 
-                                            case "HP1": // 키오스크 총액(실손).
-                                                SendMessage(3000, requestTelegram.ClaimBundle.ToString());
-                                                Log.Write($"SendMessage({3000})", nameof(CsmClient));
+                                            case Constants.KIOSK_CLAIM_ID: // 키오스크 총액(실손).
+                                                SendMessage(Constants.DWDATA_KIOSK_CLAIM, requestTelegram.ClaimBundle.ToString());
+                                                Log.Write($"SendMessage({Constants.DWDATA_KIOSK_CLAIM})", nameof(CsmClient));
                                                 Log.Write("ClaimBundle(encrypted): '" + requestTelegram.ClaimBundle.ToString().ToEncryptedBase64Url() + "'", nameof(CsmClient));
 
                                                 Log.Write("kiosk claim completed successfully.");
                                                 break;
 
-                                            case "AA1": // EMR 약사 조제 정보 조회.
-                                                SendMessage(5000, null);
-                                                Log.Write($"SendMessage({5000})", nameof(CsmClient));
+                                            case Constants.INQUIRY_PHARMACY_EMR_ID: // EMR 약사 조제 정보 조회.
+                                                SendMessage(Constants.DWDATA_INQUIRY_PHARMACY_EMR_ID, null);
+                                                Log.Write($"SendMessage({Constants.DWDATA_INQUIRY_PHARMACY_EMR_ID})", nameof(CsmClient));
                                                 string emrPharmacyInfo = GetEvnotecResult();
                                                 responseTelegram.Content = emrPharmacyInfo;
 
@@ -400,8 +400,8 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
 
         private void DelayForRetry()
         {
-            Log.Write($"await Task.Delay({10000})", nameof(CsmClient));
-            Thread.Sleep(10000);
+            Log.Write($"await Task.Delay({Constants.RECONNECTION_INTERVAL})", nameof(CsmClient));
+            Thread.Sleep(Constants.RECONNECTION_INTERVAL);
         }
 
         private string GetMacAddress()
@@ -478,8 +478,8 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
 
             while (builder.ToString().IndexOf(Etx) < 0)
             {
-                byte[] buffer = new byte[4096];
-                int readSize = stream.Read(buffer, 0, 4096);
+                byte[] buffer = new byte[Constants.BUFFER_SIZE];
+                int readSize = stream.Read(buffer, 0, Constants.BUFFER_SIZE);
                 if (readSize <= 0)
                     throw new IOException("스트림의 끝에 도달했습니다. 서버와 연결이 끊긴것같습니다.");
 

@@ -18,7 +18,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
         /// Every request and response ends with this character, and ReceiveString stops reading
         /// only once the received text ends with it. Both sides have to use the same value.
         /// </summary>
-        private const char Etx = '껶';
+        private const char Etx = Constants.END_CHAR;
 
         /// <summary>
         /// Used for both the send and receive socket timeouts, so a silent server fails a call
@@ -181,8 +181,8 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
 
             do
             {
-                byte[] buffer = new byte[4096];
-                int readSize = stream.Read(buffer, 0, 4096);
+                byte[] buffer = new byte[Constants.BUFFER_SIZE];
+                int readSize = stream.Read(buffer, 0, Constants.BUFFER_SIZE);
                 // A read of zero bytes means the peer closed the connection. Without this check
                 // the loop would spin forever on a closed stream.
                 if (readSize <= 0)

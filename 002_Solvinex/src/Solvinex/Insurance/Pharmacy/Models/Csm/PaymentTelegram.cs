@@ -46,7 +46,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
             {
                 // HA2 is wrapped twice: the outer Content decrypts to a RequestContent envelope,
                 // and its BodyData is URL-safe Base64 that decrypts again to the payment JSON.
-                case "HA2":
+                case Constants.AUTO_CLAIM_ID:
                     json = Aes128Utility.Decrypt(Content);
                     DecryptedContent = json.DeserializeJson<RequestContent>();
 
@@ -55,7 +55,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
                     PaymentInfo = decryptedJson.DeserializeJson<PaymentInfo>();
                     break;
 
-                case "PA1":
+                case Constants.WEB_CLAIM_ID:
                     // PA1 and HP1 carry URL-safe Base64 directly in Content, so only one
                     // decryption step is needed.
                     bodyData = Aes128Utility.Decrypt(UrlBase64.Decode(Content));
@@ -63,7 +63,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
                     PaymentInfo = decryptedJson.DeserializeJson<PaymentInfo>();
                     break;
 
-                case "HP1":
+                case Constants.KIOSK_CLAIM_ID:
                     bodyData = Aes128Utility.Decrypt(UrlBase64.Decode(Content));
                     decryptedJson = Encoding.UTF8.GetString(bodyData);
                     ClaimBundle = decryptedJson.DeserializeJson<EvnotecClaimBundle>();

@@ -46,14 +46,14 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
 
             // A single trailing terminator character is stripped before parsing, so it does not
             // end up inside Content.
-            if (telegram.EndsWith('껶'.ToString()))
+            if (telegram.EndsWith(Constants.END_CHAR.ToString()))
             {
                 telegram = telegram.Remove(telegram.Length - 1, 1);
             }
 
             // The check ignores case and matches anywhere in the text, so any telegram containing
             // "isalive" is treated as a keep-alive and is not split.
-            if (telegram.ToUpper().Contains("ISALIVE"))
+            if (telegram.ToUpper().Contains(Constants.IS_ALIVE))
             {
                 IsAlive = true;
                 return;
@@ -61,7 +61,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
 
             // Content must not contain '|', because any extra separator changes the field count
             // and throws.
-            var splited = telegram.Split('|');
+            var splited = telegram.Split(Constants.SEPARATOR);
 
             // Exactly three fields are required, for example "K1|PA1|abc"; anything else throws
             // with the telegram text in the message.
