@@ -41,7 +41,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Zendazo
             result.PharmacyInfo.BNum = PharmacyBusinessNumber;
 
             // 20240816_added
-            result.PharmacyInfo.Area = Field13;
+            result.PharmacyInfo.Area = PharmacyBranchCode;
 
             // MedicineInfos may be empty; the result then has no medicine lines. A null list, for
             // example from an explicit JSON null, throws here.
@@ -262,7 +262,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Zendazo
         /// </summary>
         /// <remarks>2024. 8. 16.</remarks>
         [JsonProperty("약국지부코드")]
-        public string Field13 { get; set; } = "";
+        public string PharmacyBranchCode { get; set; } = "";
         
         /// <summary>
         /// 본인부담금
