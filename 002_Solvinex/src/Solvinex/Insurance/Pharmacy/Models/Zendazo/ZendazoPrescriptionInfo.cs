@@ -33,7 +33,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Zendazo
                 PaidCharge = int.Parse(PaidAmount),
                 DCode = KcdCode,
                 HospitalName = HospitalName,
-                HospitalInstCode = NursingName,
+                HospitalInstCode = HospitalInstCode,
             };
             // PharmacyInfo on the result is used without being created here, so PrescriptionInfo
             // must initialize it itself.
@@ -118,7 +118,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Zendazo
             }
 
             //처방전요양기관기호
-            if (CommonUtility.IsNullOrWhitespace(NursingName))
+            if (CommonUtility.IsNullOrWhitespace(HospitalInstCode))
             {
                 result.IsValid = false;
                 result.Message = "처방전요양기관기호 누락";
@@ -237,7 +237,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Zendazo
         /// 처방전요양기관기호
         /// </summary>
         [JsonProperty("처방전요양기관기호")]
-        public string NursingName { get; set; } = "";
+        public string HospitalInstCode { get; set; } = "";
         
         /// <summary>
         /// 병원명
