@@ -20,7 +20,7 @@ namespace TorneNix.Common
             Excel.Workbook _wb = null;
             Excel.Worksheet _ws = null;
 
-            string szendpath = "";
+            string szDesktopPath = "";
 
 
             // Excel automation started from a service running as LocalSystem requires this
@@ -28,19 +28,19 @@ namespace TorneNix.Common
             // SysWOW64 profile.
             if (clsCommon.Is64Bit())
             {
-                szendpath = "C:\\Windows\\SysWOW64\\config\\systemprofile\\Desktop";
+                szDesktopPath = "C:\\Windows\\SysWOW64\\config\\systemprofile\\Desktop";
             }
             else
             {
-                szendpath = "C:\\Windows\\System32\\config\\systemprofile\\Desktop";
+                szDesktopPath = "C:\\Windows\\System32\\config\\systemprofile\\Desktop";
             }
 
-            if (!System.IO.Directory.Exists(szendpath))
+            if (!System.IO.Directory.Exists(szDesktopPath))
             {
                 System.IO.DirectoryInfo di;
-                di = new System.IO.DirectoryInfo(szendpath);
+                di = new System.IO.DirectoryInfo(szDesktopPath);
                 di.Create();
-                clsCommon.SetDirectorySecurity(szendpath);
+                clsCommon.SetDirectorySecurity(szDesktopPath);
                 Thread.Sleep(300);
             }
 
@@ -190,24 +190,24 @@ namespace TorneNix.Common
             Excel.Workbook _wb = null;
             Excel.Worksheet _ws = null;
 
-            string szendpath = "";
+            string szDesktopPath = "";
 
 
             if (clsCommon.Is64Bit())
             {
-                szendpath = "C:\\Windows\\SysWOW64\\config\\systemprofile\\Desktop";
+                szDesktopPath = "C:\\Windows\\SysWOW64\\config\\systemprofile\\Desktop";
             }
             else
             {
-                szendpath = "C:\\Windows\\System32\\config\\systemprofile\\Desktop";
+                szDesktopPath = "C:\\Windows\\System32\\config\\systemprofile\\Desktop";
             }
 
-            if (!System.IO.Directory.Exists(szendpath))
+            if (!System.IO.Directory.Exists(szDesktopPath))
             {
                 System.IO.DirectoryInfo di;
-                di = new System.IO.DirectoryInfo(szendpath);
+                di = new System.IO.DirectoryInfo(szDesktopPath);
                 di.Create();
-                clsCommon.SetDirectorySecurity(szendpath);
+                clsCommon.SetDirectorySecurity(szDesktopPath);
                 Thread.Sleep(300);
             }
 
@@ -633,24 +633,24 @@ namespace TorneNix.Common
             Excel.Workbook _wb = null;
             Excel.Worksheet _ws = null;
 
-            string szendpath = "";
+            string szDesktopPath = "";
 
 
             if (clsCommon.Is64Bit())
             {
-                szendpath = "C:\\Windows\\SysWOW64\\config\\systemprofile\\Desktop";
+                szDesktopPath = "C:\\Windows\\SysWOW64\\config\\systemprofile\\Desktop";
             }
             else
             {
-                szendpath = "C:\\Windows\\System32\\config\\systemprofile\\Desktop";
+                szDesktopPath = "C:\\Windows\\System32\\config\\systemprofile\\Desktop";
             }
 
-            if (!System.IO.Directory.Exists(szendpath))
+            if (!System.IO.Directory.Exists(szDesktopPath))
             {
                 System.IO.DirectoryInfo di;
-                di = new System.IO.DirectoryInfo(szendpath);
+                di = new System.IO.DirectoryInfo(szDesktopPath);
                 di.Create();
-                clsCommon.SetDirectorySecurity(szendpath);
+                clsCommon.SetDirectorySecurity(szDesktopPath);
                 log_Write(0, "서비스 권한을 얻기 위해서 Desktop 폴더 생성");
                 Thread.Sleep(300);
             }
