@@ -40,13 +40,13 @@ namespace BrareNex
                 switch (Key_Value)
                 {
                     case "QR":
-                        functionReturnValue = Convert.ToString(Barcode(ref Str, photo));
+                        functionReturnValue = Barcode(Str, photo);
                         break;
                     case "NCSS":
                          str1 = Zip(Str);
                         // Zip returns "" when it fails, and in that case no image is made.
                         if ((str1).Length > 0)
-                            functionReturnValue = Convert.ToString(Barcode(ref str1, photo));
+                            functionReturnValue = Barcode(str1, photo);
                         break;
                 }
             }
@@ -55,7 +55,7 @@ namespace BrareNex
             }
             return functionReturnValue;
         }
-        private static object Barcode(ref string s, string photo)
+        private static string Barcode(string s, string photo)
         {
             int dd = 0;
             QRCodeEncoder encoder = new QRCodeEncoder();
@@ -72,7 +72,7 @@ namespace BrareNex
                 if (dd > 1456) dd += 4;
                 // The result is -1 when the bits go over 18672. The encoder then gets an invalid
                 // version, and any exception it throws is caught below and returns "".
-                dd = (int)Size_Check_M(ref dd);
+                dd = Size_Check_M(dd);
 
                 encoder.QRCodeEncodeMode = ThoughtWorks.QRCode.Codec.QRCodeEncoder.ENCODE_MODE.BYTE;  //設定編碼模式(依需求決定是否使用) 
                 encoder.QRCodeScale = 4;            // 大小(值愈大．註解就愈大) 
@@ -122,7 +122,7 @@ namespace BrareNex
         /// returns -1 past version 40. The thresholds must rise with each version, because the
         /// first match wins.
         /// </summary>
-        private static object Size_Check_M(ref int ii)
+        private static int Size_Check_M(int ii)
         {
             if (ii <= 128)
                 return 1;
@@ -210,7 +210,7 @@ namespace BrareNex
         /// <summary>
         /// This is the same mapping as above, but for error level L. It is never called here.
         /// </summary>
-        private static object Size_Check_L(ref int ii)
+        private static int Size_Check_L(int ii)
         {
             if (ii <= 152)
                 return 1;
@@ -298,7 +298,7 @@ namespace BrareNex
         /// <summary>
         /// This is the same mapping as above, but for error level Q. It is never called here.
         /// </summary>
-        private static object Size_Check_Q(ref int ii)
+        private static int Size_Check_Q(int ii)
         {
             if (ii <= 104)
                 return 1;
@@ -386,7 +386,7 @@ namespace BrareNex
         /// <summary>
         /// This is the same mapping as above, but for error level H. It is never called here.
         /// </summary>
-        private static object Size_Check_H(ref int ii)
+        private static int Size_Check_H(int ii)
         {
             if (ii <= 72)
                 return 1;
