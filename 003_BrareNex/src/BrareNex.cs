@@ -68,7 +68,7 @@ namespace BrareNex
                 // past version 9's capacity (1456), where the character count takes 16 bits. For 100
                 // UTF-8 bytes it gives 816, which maps to version 6. The estimate must stay on the
                 // same scale as the table thresholds.
-                dd = ((Convert.ToInt32(bb.Length + 1)) * 8 + 8) ;
+                dd = (bb.Length + 1) * 8 + 8;
                 if (dd > 1456) dd += 4;
                 // The result is -1 when the bits go over 18672. The encoder then gets an invalid
                 // version, and any exception it throws is caught below and returns "".
@@ -615,11 +615,11 @@ namespace BrareNex
                 ms.Position = 0;
                 using (MemoryStream outStream = new MemoryStream())
                 {
-                    byte[] tInput = new byte[(int)(ms.Length - 1) + 1];
+                    byte[] tInput = new byte[ms.Length];
                     ms.Read(tInput, 0, tInput.Length);
                     // The output array is 4 bytes longer than the compressed data, which makes
                     // room for the length prefix at offsets 0 to 3.
-                    byte[] tOutput = new byte[tInput.Length + 3 + 1];
+                    byte[] tOutput = new byte[tInput.Length + 4];
                     Buffer.BlockCopy(tInput, 0, tOutput, 4, tInput.Length);
                     // The length of the UTF-16 bytes before compression goes first, so that UnZip
                     // knows how many bytes to expect. For example, "AB" is 4 bytes, so the prefix
