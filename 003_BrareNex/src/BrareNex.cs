@@ -32,28 +32,27 @@ namespace BrareNex
         /// </summary>
         public string Made_Qrcode(string Str, string Key_Value, string photo)
         {
-            string functionReturnValue = null;
-              string str1 ="";
-            functionReturnValue = "";
+            string result = "";
+              string zipped ="";
             try
             {
                 switch (Key_Value)
                 {
                     case "QR":
-                        functionReturnValue = Barcode(Str, photo);
+                        result = Barcode(Str, photo);
                         break;
                     case "NCSS":
-                         str1 = Zip(Str);
+                         zipped = Zip(Str);
                         // Zip returns "" when it fails, and in that case no image is made.
-                        if ((str1).Length > 0)
-                            functionReturnValue = Barcode(str1, photo);
+                        if (zipped.Length > 0)
+                            result = Barcode(zipped, photo);
                         break;
                 }
             }
             catch (Exception err)
             {
             }
-            return functionReturnValue;
+            return result;
         }
         private static string Barcode(string s, string photo)
         {
