@@ -486,7 +486,6 @@ namespace BrareNex
             return "";
             try
             {
-                unZip_Str = "";
                 unZip_Str = UnZip(Str);
                 // The layout is fixed: part 2, split on '‡', must have an element at index 1, and
                 // part 4 must have one at index 3. Fewer parts cause an exception, which is caught
