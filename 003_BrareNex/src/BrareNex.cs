@@ -56,7 +56,7 @@ namespace BrareNex
         }
         private static string Barcode(string s, string photo)
         {
-            int dd = 0;
+            int size = 0;
             QRCodeEncoder encoder = new QRCodeEncoder();
             Image img = default(Image);
             byte[] bb;
@@ -67,16 +67,16 @@ namespace BrareNex
                 // past version 9's capacity (1456), where the character count takes 16 bits. For 100
                 // UTF-8 bytes it gives 816, which maps to version 6. The estimate must stay on the
                 // same scale as the table thresholds.
-                dd = (bb.Length + 1) * 8 + 8;
-                if (dd > 1456) dd += 4;
+                size = (bb.Length + 1) * 8 + 8;
+                if (size > 1456) size += 4;
                 // The result is -1 when the bits go over 18672. The encoder then gets an invalid
                 // version, and any exception it throws is caught below and returns "".
-                dd = Size_Check_M(dd);
+                size = Size_Check_M(size);
 
                 encoder.QRCodeEncodeMode = ThoughtWorks.QRCode.Codec.QRCodeEncoder.ENCODE_MODE.BYTE;  //設定編碼模式(依需求決定是否使用) 
                 encoder.QRCodeScale = 4;            // 大小(值愈大．註解就愈大) 
-                encoder.QRCodeVersion = dd;          //版本(值愈大．QRCode｜圖形愈大) 
-                // The error level must match the table used for dd. Changing to L, Q or H means
+                encoder.QRCodeVersion = size;          //版本(值愈大．QRCode｜圖形愈大) 
+                // The error level must match the table used for size. Changing to L, Q or H means
                 // calling Size_Check_L, Size_Check_Q or Size_Check_H instead.
                 encoder.QRCodeErrorCorrect = ThoughtWorks.QRCode.Codec.QRCodeEncoder.ERROR_CORRECTION.M;// 錯誤修正容錯率(L．7% / M．15% / Q．25% / H．30%) 
                 // The encoding must match the UTF-8 byte count that was used to choose the
