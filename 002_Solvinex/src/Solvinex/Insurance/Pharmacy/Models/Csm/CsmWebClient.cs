@@ -7,7 +7,7 @@ using Solvinex.Insurance.Pharmacy.Models.Utilities;
 using Solvinex.Insurance.Pharmacy.Models.Settings;
 using Newtonsoft.Json.Linq;
 using System.IO;
-using Aes128Utility = PharmUtil.AES128Utility;
+using PharmUtil;
 
 namespace Solvinex.Insurance.Pharmacy.Models.Csm
 {
@@ -51,7 +51,7 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
         {
             // The resident number is encrypted before it is joined into the pipe-separated
             // request, so the plain number never goes over this link.
-            return Call("CRESOTI_INSU_CHECK", pharmacyCode, insurer.Code, Aes128Utility.Encrypt(rrn.ToString()));
+            return Call("CRESOTI_INSU_CHECK", pharmacyCode, insurer.Code, AES128Utility.Encrypt(rrn.ToString()));
         }
 
         public string ExecEvnotecCode(string pharmacyName, string pharmacyBusinessNumber, string pharmacyAddress)

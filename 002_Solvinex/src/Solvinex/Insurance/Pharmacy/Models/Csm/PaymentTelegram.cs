@@ -4,7 +4,7 @@ using Solvinex.Insurance.Pharmacy.Models.Zendazo;
 using NeoSmart.Utils;
 using System.Collections.Generic;
 using System.Text;
-using Aes128Utility = PharmUtil.AES128Utility;
+using PharmUtil;
 
 namespace Solvinex.Insurance.Pharmacy.Models.Csm
 {
@@ -47,10 +47,10 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
                 // HA2 is wrapped twice: the outer Content decrypts to a RequestContent envelope,
                 // and its BodyData is URL-safe Base64 that decrypts again to the payment JSON.
                 case Constants.AUTO_CLAIM_ID:
-                    json = Aes128Utility.Decrypt(Content);
+                    json = AES128Utility.Decrypt(Content);
                     DecryptedContent = json.DeserializeJson<RequestContent>();
 
-                    var bodyData = Aes128Utility.Decrypt(UrlBase64.Decode(DecryptedContent.BodyData));
+                    var bodyData = AES128Utility.Decrypt(UrlBase64.Decode(DecryptedContent.BodyData));
                     decryptedJson = Encoding.UTF8.GetString(bodyData);
                     PaymentInfo = decryptedJson.DeserializeJson<PaymentInfo>();
                     break;
@@ -58,13 +58,13 @@ namespace Solvinex.Insurance.Pharmacy.Models.Csm
                 case Constants.WEB_CLAIM_ID:
                     // PA1 and HP1 carry URL-safe Base64 directly in Content, so only one
                     // decryption step is needed.
-                    bodyData = Aes128Utility.Decrypt(UrlBase64.Decode(Content));
+                    bodyData = AES128Utility.Decrypt(UrlBase64.Decode(Content));
                     decryptedJson = Encoding.UTF8.GetString(bodyData);
                     PaymentInfo = decryptedJson.DeserializeJson<PaymentInfo>();
                     break;
 
                 case Constants.KIOSK_CLAIM_ID:
-                    bodyData = Aes128Utility.Decrypt(UrlBase64.Decode(Content));
+                    bodyData = AES128Utility.Decrypt(UrlBase64.Decode(Content));
                     decryptedJson = Encoding.UTF8.GetString(bodyData);
                     ClaimBundle = decryptedJson.DeserializeJson<EvnotecClaimBundle>();
                     break;
